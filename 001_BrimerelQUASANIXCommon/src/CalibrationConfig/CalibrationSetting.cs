@@ -37,7 +37,7 @@ namespace Brimerel.QUASANIX.Common.CalibrationConfig
         [DataMember]
         public eCalMixType? CalMix { get; set; }
         [DataMember]
-        public ePolarity Polarity { get; set; }
+        public CalibrationPolarity Polarity { get; set; }
     }
 
     [DataContract]

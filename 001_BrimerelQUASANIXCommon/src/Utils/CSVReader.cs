@@ -2,7 +2,8 @@
  * Reads delimited text line by line from a StreamReader it disposes, splitting each line on any of
  * the delimiter characters, with no quote handling. With headers enabled the constructor consumes
  * the first line at once, so later reads start at data rows, and ReadRecordUsingHeaders pairs each
- * field with its header. A blank line and end of stream both come back as null.
+ * field with its header. A blank line and end of stream both come back as null. Lines starting with
+ * '#' are skipped when ignoreCommentLines is set.
  */
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ namespace Brimerel.QUASANIX.Common.Utils
     public class CSVReader : IDisposable
     {
         private StreamReader _streamReader;
+        private readonly bool _ignoreCommentLines;
 
         public IList<string> Headers { get; private set; } = null;
         public bool UsesHeaders { get; }
@@ -27,6 +29,7 @@ namespace Brimerel.QUASANIX.Common.Utils
         {
             _streamReader = sr;
             UsesHeaders = hasHeaders;
+            _ignoreCommentLines = ignoreCommentLines;
             // Each character is its own separator, so ",;" splits on either a comma or a
             // semicolon.
             Delimeter = delimeter.ToCharArray();
@@ -34,13 +37,13 @@ namespace Brimerel.QUASANIX.Common.Utils
             if (UsesHeaders)
             {
                 // Consumes the first line, so the stream must be positioned at the header row.
-                Headers = ParseRow(_streamReader.ReadLine());
+                Headers = ParseRow(ReadLine());
             }
         }
 
         public IList<string> ReadRecord()
         {
-            return ParseRow(_streamReader.ReadLine());
+            return ParseRow(ReadLine());
         }
 
         public Dictionary<string, string> ReadRecordUsingHeaders()
@@ -50,7 +53,7 @@ namespace Brimerel.QUASANIX.Common.Utils
                 throw new Exception("This CSV data does not contain headers");
             }
 
-            var csvRow = ParseRow(_streamReader.ReadLine());
+            var csvRow = ParseRow(ReadLine());
 
             if (csvRow == null)
             {
@@ -74,6 +77,14 @@ namespace Brimerel.QUASANIX.Common.Utils
             }
 
             return csvData;
+        }
+
+        private string ReadLine()
+        {
+            var line = _streamReader.ReadLine();
+            while (_ignoreCommentLines && line != null && line.StartsWith("#"))
+                line = _streamReader.ReadLine();
+            return line;
         }
 
         private IList<string> ParseRow(string row)
