@@ -78,25 +78,27 @@ namespace VVVV.PluginInterfaces.V2
         }
     }
 
+    /// <summary>What input and output pins share: the pin's name and how the host shows it.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public class InputAttribute : Attribute
+    public abstract class PinAttribute : Attribute
     {
-        public InputAttribute(string name) { Name = name; }
+        protected PinAttribute(string name) { Name = name; }
         public string Name { get; }
-        public string BinName { get; set; }
-        public double DefaultValue { get; set; }
-        public bool IsPinGroup { get; set; }
         public bool IsBang { get; set; }
         public bool IsSingle { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public class OutputAttribute : Attribute
+    public class InputAttribute : PinAttribute
     {
-        public OutputAttribute(string name) { Name = name; }
-        public string Name { get; }
-        public bool IsBang { get; set; }
-        public bool IsSingle { get; set; }
+        public InputAttribute(string name) : base(name) { }
+        public string BinName { get; set; }
+        public double DefaultValue { get; set; }
+        public bool IsPinGroup { get; set; }
+    }
+
+    public class OutputAttribute : PinAttribute
+    {
+        public OutputAttribute(string name) : base(name) { }
         public bool IsToggle { get; set; }
     }
 

@@ -13,7 +13,7 @@ public class NodeTests
     {
         var node = new T();
         foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            if (field.IsDefined(typeof(InputAttribute)) || field.IsDefined(typeof(OutputAttribute)))
+            if (field.IsDefined(typeof(PinAttribute)))
                 field.SetValue(node, Activator.CreateInstance(typeof(Spread<>).MakeGenericType(field.FieldType.GetGenericArguments())));
         return node;
     }
