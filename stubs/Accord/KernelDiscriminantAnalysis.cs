@@ -12,6 +12,9 @@ namespace Accord.Statistics.Analysis
         private readonly int[] outputs;
         private readonly IKernel kernel;
         private Matrix<double> alphas; // columns: discriminant directions in kernel space
+        private int[] classes;
+        /// <summary>Regularization added to the within-class scatter.</summary>
+        private const double Regularization = 1e-4;
 
         public KernelDiscriminantAnalysis(double[][] inputs, int[] outputs, IKernel kernel)
         {
@@ -22,22 +25,18 @@ namespace Accord.Statistics.Analysis
 
         /// <summary>Discriminants whose eigenvalue is not above this are dropped.</summary>
         public double Threshold { get; set; }
-        /// <summary>Regularization added to the within-class scatter.</summary>
-        public double Regularization { get; set; } = 1e-4;
-        public int[] Classes { get; private set; }
-        /// <summary>Each class's mean on the first discriminant, in the order of Classes.</summary>
+        /// <summary>Each class's mean on the first discriminant, classes in ascending order.</summary>
         public double[] Means { get; private set; }
-        public double[] Eigenvalues { get; private set; }
 
         public void Compute()
         {
             int n = inputs.Length;
             var K = Matrix<double>.Build.Dense(n, n, (i, j) => kernel.Function(inputs[i], inputs[j]));
             var mTotal = K.RowSums() / n;
-            Classes = outputs.Distinct().OrderBy(c => c).ToArray();
+            classes = outputs.Distinct().OrderBy(c => c).ToArray();
             var between = Matrix<double>.Build.Dense(n, n);
             var within = Matrix<double>.Build.Dense(n, n);
-            foreach (var c in Classes)
+            foreach (var c in classes)
             {
                 var idx = Enumerable.Range(0, n).Where(i => outputs[i] == c).ToArray();
                 var Kc = Matrix<double>.Build.Dense(n, idx.Length, (i, j) => K[i, idx[j]]);
@@ -51,11 +50,12 @@ namespace Accord.Statistics.Analysis
 
             var evd = (within.Inverse() * between).Evd();
             var order = Enumerable.Range(0, n).OrderByDescending(i => evd.EigenValues[i].Real)
-                .Where(i => evd.EigenValues[i].Real > Threshold).Take(System.Math.Max(1, Classes.Length - 1)).ToArray();
-            Eigenvalues = order.Select(i => evd.EigenValues[i].Real).ToArray();
+                .Where(i => evd.EigenValues[i].Real > Threshold).Take(System.Math.Max(1, classes.Length - 1)).ToArray();
             alphas = Matrix<double>.Build.Dense(n, order.Length, (i, j) => evd.EigenVectors[i, order[j]]);
-            Means = Classes.Select(c => Enumerable.Range(0, n).Where(i => outputs[i] == c)
-                .Average(i => Transform(inputs[i], 1)[0])).ToArray();
+            // The training rows' projections come from K itself, without evaluating the kernel again.
+            var projected = K * alphas;
+            Means = classes.Select(c => Enumerable.Range(0, n).Where(i => outputs[i] == c)
+                .Average(i => order.Length > 0 ? projected[i, 0] : 0)).ToArray();
         }
 
         /// <summary>Projects x on the first discriminants, padding with zeros past those found.</summary>
@@ -73,9 +73,9 @@ namespace Accord.Statistics.Analysis
             {
                 double p = Transform(v, 1)[0];
                 int best = 0;
-                for (int c = 1; c < Classes.Length; c++)
+                for (int c = 1; c < classes.Length; c++)
                     if (System.Math.Abs(p - Means[c]) < System.Math.Abs(p - Means[best])) best = c;
-                return Classes[best];
+                return classes[best];
             }).ToArray();
         }
     }
