@@ -412,7 +412,6 @@ namespace VVVV.Packs.MachineLearning
 				{
 					FClass.SliceCount += 1;
 					FClass[j].SliceCount = 0;
-					FClassBin.SliceCount += input.Length;
 
 					for (int i = 0; i < input.Length; i++)
 					{
@@ -496,7 +495,6 @@ namespace VVVV.Packs.MachineLearning
 				{
 					FClass.SliceCount += 1;
 					FClass[j].SliceCount = 0;
-					FClassBin.SliceCount += input.Length;
 
 					for (int i = 0; i < input.Length; i++)
 					{

@@ -55,7 +55,8 @@ namespace VVVV.PluginInterfaces.V2
 
         public T this[int index]
         {
-            get { return slices[Wrap(index)]; }
+            // An empty spread reads as the default value, so a node can test an unset slice for null.
+            get { return slices.Count == 0 ? default(T) : slices[Wrap(index)]; }
             set { slices[Wrap(index)] = value; }
         }
 
