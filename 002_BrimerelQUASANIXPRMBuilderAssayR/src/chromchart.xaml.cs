@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Input;
-using LiveCharts.Helpers;
 using Brimerel.QUASANIX.Common.SignalProcessing;
 using System;
 

@@ -12,7 +12,7 @@ namespace FBTDIA
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 public struct FBTDIAPrecursor : IFlatbufferObject
 {
