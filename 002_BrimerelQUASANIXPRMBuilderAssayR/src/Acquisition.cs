@@ -194,8 +194,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             {
                 if (precursor.Transitions.Count > 0)
                 {
-                    min = Math.Min(min, precursor.GetMinTransitionMz(filter_edges: true));
-                    max = Math.Max(max, precursor.GetMaxTransitionMz(filter_edges: true));
+                    min = Math.Min(min, precursor.GetMinTransitionMz(round: true));
+                    max = Math.Max(max, precursor.GetMaxTransitionMz(round: true));
                 }
             }
             return new Extent(min, max);

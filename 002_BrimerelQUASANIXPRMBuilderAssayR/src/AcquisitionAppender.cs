@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Brimerel.QUASANIX.Glutamate.Schema;
 using Brimerel.QUASANIX.Common.SignalProcessing;
 
 namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement

@@ -17,7 +17,6 @@ using System.Windows;
 using System.IO;
 using Accord.Math;
 using Accord.Statistics;
-using Brimerel.QUASANIX.Glutamate.Schema;
 using Brimerel.QUASANIX.MethodXMLFactory;
 using Brimerel.QUASANIX.PRMBuilder.Common;
 using Brimerel.QUASANIX.MethodXMLInterface2;
@@ -626,7 +625,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             string logFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log.txt");
             try
             {
-                IMethodXMLContext context = MethodXMLFactory.CreateContext("Stellar", "1.0");
+                IMethodXMLContext context = MethodXMLFactory.MethodXMLFactory.CreateContext("Stellar", "1.0");
                 return context.Create();
             }
             catch (Exception ex)

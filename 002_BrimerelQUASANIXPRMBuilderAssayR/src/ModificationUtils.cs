@@ -95,8 +95,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         return tmt_strings;
       var tmt_type = refinement_params.TMTModType;
       var analyzer_type = refinement_params.GetAnalyzerType();
-      var mod_to_special_string_dictionary = (analyzer_type == Common.SignalProcessing.InstTimeUtils.AnalyzerType.Exactive ||
-                                          analyzer_type == Common.SignalProcessing.InstTimeUtils.AnalyzerType.QExactive) ?
+      var mod_to_special_string_dictionary = (analyzer_type == Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils.AnalyzerType.Exactive ||
+                                          analyzer_type == Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils.AnalyzerType.QExactive) ?
                                           TMTModToLowResSkylineSpecialString : TMTModToHighResSkylineSpecialString;
       if (!mod_to_special_string_dictionary.ContainsKey(tmt_type))
       {

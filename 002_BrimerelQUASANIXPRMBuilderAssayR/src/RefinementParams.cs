@@ -103,6 +103,42 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         public ModificationUtils.ModType TMTModType;
         public double EndTimeMin { get; set; }
 
+        public RefinementParams()
+        {
+            MinAbsArea = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.MinAbsArea, value => Settings.Default.MinAbsArea = value);
+            MinSignalToBackground = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.MinSignalToBackground, value => Settings.Default.MinSignalToBackground = value);
+            MinRelativeArea = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.MinRelativeArea, value => Settings.Default.MinRelativeArea = value);
+            MinTimeCorrelation = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.MinTimeCorrelation, value => Settings.Default.MinTimeCorrelation = value);
+            RangeLCPeakWidthSec = new UIDoubleRangeWithUserSave(SaveSettings, () => Settings.Default.RangeLCPeakWidthSec, value => Settings.Default.RangeLCPeakWidthSec = value);
+            RangeRetentionTimeMin = new UIDoubleRangeWithUserSave(SaveSettings, () => Settings.Default.RangeRetentionTimeMin, value => Settings.Default.RangeRetentionTimeMin = value);
+            MinGoodTransitions = new UIParameterWithUserSave<int>(SaveSettings, () => Settings.Default.MinGoodTransitions, value => Settings.Default.MinGoodTransitions = value);
+            LCPeakWidthSec = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.LCPeakWidthSec, value => Settings.Default.LCPeakWidthSec = value);
+            ScanRate = new UIEnumWithUserSave<ScanRate>(SaveSettings, () => Settings.Default.ScanRate, value => Settings.Default.ScanRate = value);
+            Analyzer = new UIEnumWithUserSave<AnalyzerType>(SaveSettings, () => Settings.Default.Analyzer, value => Settings.Default.Analyzer = value);
+            Resolution = new UIEnumWithUserSave<Resolution>(SaveSettings, () => Settings.Default.Resolution, value => Settings.Default.Resolution = value);
+            AcquisitionType = new UIEnumWithUserSave<AcquisitionType>(SaveSettings, () => Settings.Default.AcquisitionType, value => Settings.Default.AcquisitionType = value);
+            PointsPerPeak = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.PointsPerPeak, value => Settings.Default.PointsPerPeak = value);
+            AcquisitionWindowMin = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.AcquisitionWindowMin, value => Settings.Default.AcquisitionWindowMin = value);
+            ScanRange = new UIDoubleRangeWithUserSave(SaveSettings, () => Settings.Default.ScanRange, value => Settings.Default.ScanRange = value);
+            MaxPeptidesPerProtein = new UIParameterWithUserSave<int>(SaveSettings, () => Settings.Default.MaxPeptidesPerProtein, value => Settings.Default.MaxPeptidesPerProtein = value);
+            IsLoadBalanced = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsLoadBalanced, value => Settings.Default.IsLoadBalanced = value);
+            IsSingleChargePerPeptide = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsSingleChargePerPeptide, value => Settings.Default.IsSingleChargePerPeptide = value);
+            IsOptimizedScanRange = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsOptimizedScanRange, value => Settings.Default.IsOptimizedScanRange = value);
+            MinDwellTimeMsec = new UIParameterWithUserSave<double>(SaveSettings, () => Settings.Default.MinDwellTimeMsec, value => Settings.Default.MinDwellTimeMsec = value);
+            MaxNumberTransitions = new UIParameterWithUserSave<int>(SaveSettings, () => Settings.Default.MaxNumberTransitions, value => Settings.Default.MaxNumberTransitions = value);
+            CombineSmallDIAWindows = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.CombineSmallDIAWindows, value => Settings.Default.CombineSmallDIAWindows = value);
+            IsAcceptAllPrecursors = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsAcceptAllPrecursors, value => Settings.Default.IsAcceptAllPrecursors = value);
+            IsAbsoluteQuan = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsAbsoluteQuan, value => Settings.Default.IsAbsoluteQuan = value);
+            IsOptimizeAcquisitionWidths = new UIParameterWithUserSave<bool>(SaveSettings, () => Settings.Default.IsOptimizeAcquisitionWidths, value => Settings.Default.IsOptimizeAcquisitionWidths = value);
+            ReportFileName = new UIFileName("CSV report (*.csv)|*.csv", SaveSettings, () => Settings.Default.ReportFileName, value => Settings.Default.ReportFileName = value);
+            MethodTemplateName = new UIFileName("Method template (*.meth)|*.meth", SaveSettings, () => Settings.Default.MethodTemplateName, value => Settings.Default.MethodTemplateName = value);
+            SkylineRunnerPath = new SkylineRunnerPath("SkylineRunner (*.exe)|*.exe", SaveSettings, () => Settings.Default.SkylineRunnerPath, value => Settings.Default.SkylineRunnerPath = value);
+            OutputBaseName = new UIParameterWithUserSave<string>(SaveSettings, () => Settings.Default.OutputBaseName, value => Settings.Default.OutputBaseName = value);
+            ProteinPriorityFile = new ProteinPriorityFile("Protein list (*.csv)|*.csv", SaveSettings, () => Settings.Default.ProteinPriorityFile, value => Settings.Default.ProteinPriorityFile = value);
+            CycleTimeSec = new UIParameter<double>();
+            HasTMTMods = new UIParameter<bool>();
+        }
+
         private static void SaveSettings()
         {
             Settings.Default.Save();

@@ -58,8 +58,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         public void SerializeToBinary(String file_name)
         {
             // 1024 is only the starting capacity, and the builder grows as data is added.
-            FlatBuffers.FlatBufferBuilder builder = new FlatBuffers.FlatBufferBuilder(1024);
-            var fb_precursors = new FlatBuffers.Offset<FBTDIA.FBTDIAPrecursor>[Precursors.Count];
+            Google.FlatBuffers.FlatBufferBuilder builder = new Google.FlatBuffers.FlatBufferBuilder(1024);
+            var fb_precursors = new Google.FlatBuffers.Offset<FBTDIA.FBTDIAPrecursor>[Precursors.Count];
 
             // Every precursor is built into the buffer before the file table, because FlatBuffers
             // needs child objects finished before the parent that points to them is started.
@@ -93,7 +93,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 throw new FileNotFoundException(String.Format("Unable to load file {0}", file_name));
 
             var bytes = File.ReadAllBytes(file_name);
-            var buffer = new FlatBuffers.ByteBuffer(bytes);
+            var buffer = new Google.FlatBuffers.ByteBuffer(bytes);
 
             var fb_tdia = FBTDIA.FBTDIAFile.GetRootAsFBTDIAFile(buffer);
 
@@ -164,7 +164,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// matrices are stored flattened and reshaped on load with the stored counts, so those
         /// counts must match the matrix shape.
         /// </summary>
-        public FlatBuffers.Offset<FBTDIA.FBTDIAPrecursor> GetFlatBuffer(FlatBuffers.FlatBufferBuilder builder)
+        public Google.FlatBuffers.Offset<FBTDIA.FBTDIAPrecursor> GetFlatBuffer(Google.FlatBuffers.FlatBufferBuilder builder)
         {
             var fb_correlations = FBTDIA.FBTDIAPrecursor.CreateCorrelationsVectorBlock(builder, _correlations.Flatten());
             var fb_areas = FBTDIA.FBTDIAPrecursor.CreateAreasVectorBlock(builder, _areas.Flatten());
@@ -183,7 +183,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// </summary>
         public void SerializeToBinary(string file_name)
         {
-            FlatBuffers.FlatBufferBuilder builder = new FlatBuffers.FlatBufferBuilder(1024);
+            Google.FlatBuffers.FlatBufferBuilder builder = new Google.FlatBuffers.FlatBufferBuilder(1024);
             builder.Finish(GetFlatBuffer(builder).Value);
             var buf = builder.SizedByteArray();
 
@@ -202,7 +202,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 throw new FileNotFoundException(String.Format("Unable to load file {0}", file_name));
 
             var bytes = File.ReadAllBytes(file_name);
-            var buffer = new FlatBuffers.ByteBuffer(bytes);
+            var buffer = new Google.FlatBuffers.ByteBuffer(bytes);
 
             var fb_tdia_precursor = FBTDIA.FBTDIAPrecursor.GetRootAsFBTDIAPrecursor(buffer);
 

@@ -18,6 +18,7 @@ using Accord.Math;
 using System.Security.AccessControl;
 using Microsoft.VisualBasic;
 using BrimerelFisher.CommonCore.Data;
+using Range = BrimerelFisher.CommonCore.Data.Business.Range;
 
 namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 {   

@@ -1,7 +1,7 @@
 // Stand-in for Accord.Math (Accord is not served): the matrix helpers the plug-in nodes call.
 namespace Accord.Math
 {
-    public static class Matrix
+    public static partial class Matrix
     {
         /// <summary>Splits values into the groups of indexes given.</summary>
         public static T[][] Subgroups<T>(this T[] values, int[][] groups)

@@ -15,6 +15,9 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
         public double Max { get; set; }
         public double Center => (Min + Max) / 2.0;
         public double Range => Max - Min;
+
+        /// <summary>True when the two ranges share at least one point.</summary>
+        public bool HasOverlap(Extent other) => Min <= other.Max && other.Min <= Max;
     }
 
     public class ExtentInt
@@ -27,5 +30,7 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
 
         public int Min { get; set; }
         public int Max { get; set; }
+
+        public bool InRange(int value) => value >= Min && value <= Max;
     }
 }

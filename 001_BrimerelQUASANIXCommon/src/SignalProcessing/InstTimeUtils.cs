@@ -54,6 +54,12 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
             [Description("200")] Rate200
         }
 
+        /// <summary>The name a method template gives the scan rate, such as Rate67.</summary>
+        public static string ConvertScanRateEnumToXMLModName(ScanRate scan_rate)
+        {
+            return scan_rate.ToString();
+        }
+
         public enum Resolution
         {
             R15000,

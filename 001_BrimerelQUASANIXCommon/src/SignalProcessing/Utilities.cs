@@ -2,11 +2,19 @@
  * Numeric helpers shared by the signal processing code.
  */
 using System;
+using BrimerelFisher.CommonCore.Data;
+using BrimerelFisher.CommonCore.Data.Interfaces;
 
 namespace Brimerel.QUASANIX.Common.SignalProcessing
 {
     public static class Utilities
     {
+        /// <summary>Opens a raw data file for reading its scans and chromatograms.</summary>
+        public static IRawDataPlus OpenRawFile(string raw_file_path)
+        {
+            return RawDataFile.Open(raw_file_path);
+        }
+
         /// <summary>
         /// Index of the element of the ascending array closest to value; values past either end
         /// give the first or last index.

@@ -22,7 +22,7 @@ public struct FBTDIAFile : IFlatbufferObject
   /// so the table starts at their sum.
   /// </summary>
   public static FBTDIAFile GetRootAsFBTDIAFile(ByteBuffer _bb, FBTDIAFile obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
-  public void __init(int _i, ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
+  public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
   public FBTDIAFile __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
   /// <summary>
@@ -35,12 +35,12 @@ public struct FBTDIAFile : IFlatbufferObject
 
   public static Offset<FBTDIAFile> CreateFBTDIAFile(FlatBufferBuilder builder,
       VectorOffset precursorsOffset = default(VectorOffset)) {
-    builder.StartObject(1);
+    builder.StartTable(1);
     FBTDIAFile.AddPrecursors(builder, precursorsOffset);
     return FBTDIAFile.EndFBTDIAFile(builder);
   }
 
-  public static void StartFBTDIAFile(FlatBufferBuilder builder) { builder.StartObject(1); }
+  public static void StartFBTDIAFile(FlatBufferBuilder builder) { builder.StartTable(1); }
   public static void AddPrecursors(FlatBufferBuilder builder, VectorOffset precursorsOffset) { builder.AddOffset(0, precursorsOffset.Value, 0); }
   /// <summary>
   /// The builder writes back to front, so offsets are added from last to first to read back in
@@ -50,7 +50,7 @@ public struct FBTDIAFile : IFlatbufferObject
   public static VectorOffset CreatePrecursorsVectorBlock(FlatBufferBuilder builder, Offset<FBTDIAPrecursor>[] data) { builder.StartVector(4, data.Length, 4); builder.Add(data); return builder.EndVector(); }
   public static void StartPrecursorsVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
   public static Offset<FBTDIAFile> EndFBTDIAFile(FlatBufferBuilder builder) {
-    int o = builder.EndObject();
+    int o = builder.EndTable();
     return new Offset<FBTDIAFile>(o);
   }
   public static void FinishFBTDIAFileBuffer(FlatBufferBuilder builder, Offset<FBTDIAFile> offset) { builder.Finish(offset.Value); }

@@ -24,7 +24,7 @@ public struct FBTDIAPrecursor : IFlatbufferObject
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
   public static FBTDIAPrecursor GetRootAsFBTDIAPrecursor(ByteBuffer _bb) { return GetRootAsFBTDIAPrecursor(_bb, new FBTDIAPrecursor()); }
   public static FBTDIAPrecursor GetRootAsFBTDIAPrecursor(ByteBuffer _bb, FBTDIAPrecursor obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
-  public void __init(int _i, ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
+  public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
   public FBTDIAPrecursor __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
   /// <summary>
   /// Vtable slot 4 is field 0. __offset returns 0 when the field is absent, so any index then reads
@@ -83,7 +83,7 @@ public struct FBTDIAPrecursor : IFlatbufferObject
       StringOffset nameOffset = default(StringOffset)) {
     // Reserves seven slots to match the seven Add calls. The order of the calls below only changes
     // the byte layout, since each value goes to its own slot.
-    builder.StartObject(7);
+    builder.StartTable(7);
     FBTDIAPrecursor.AddName(builder, nameOffset);
     FBTDIAPrecursor.AddIsolationWidth(builder, isolation_width);
     FBTDIAPrecursor.AddNumNeighbors(builder, num_neighbors);
@@ -94,7 +94,7 @@ public struct FBTDIAPrecursor : IFlatbufferObject
     return FBTDIAPrecursor.EndFBTDIAPrecursor(builder);
   }
 
-  public static void StartFBTDIAPrecursor(FlatBufferBuilder builder) { builder.StartObject(7); }
+  public static void StartFBTDIAPrecursor(FlatBufferBuilder builder) { builder.StartTable(7); }
   public static void AddCorrelations(FlatBufferBuilder builder, VectorOffset correlationsOffset) { builder.AddOffset(0, correlationsOffset.Value, 0); }
   /// <summary>
   /// Floats are added from last to first so they read in array order. The Block variant copies the
@@ -125,7 +125,7 @@ public struct FBTDIAPrecursor : IFlatbufferObject
   public static Offset<FBTDIAPrecursor> EndFBTDIAPrecursor(FlatBufferBuilder builder) {
     // EndObject writes the vtable and returns the table offset, which
     // FBTDIAFile.CreatePrecursorsVector can then collect.
-    int o = builder.EndObject();
+    int o = builder.EndTable();
     return new Offset<FBTDIAPrecursor>(o);
   }
 };

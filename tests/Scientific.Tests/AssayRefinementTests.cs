@@ -1,0 +1,81 @@
+using System;
+using Brimerel.QUASANIX.PRMBuilder.AssayRefinement;
+using Brimerel.QUASANIX.PRMBuilder.AssayRefinement.Properties;
+using Xunit;
+using static Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils;
+
+public class AssayRefinementTests
+{
+    [Fact]
+    public void StartupParamsDeriveCycleTimeAndSaveUserValues()
+    {
+        var refinement_params = new RefinementParams();
+        refinement_params.LCPeakWidthSec.Value = 30;
+        refinement_params.PointsPerPeak.Value = 10;
+        refinement_params.UpdateVariableParams();
+        Assert.Equal(3, refinement_params.CycleTimeSec.Value);
+
+        refinement_params.PointsPerPeak.Value = 0;
+        refinement_params.UpdateVariableParams();
+        Assert.Equal(3, refinement_params.CycleTimeSec.Value);
+
+        refinement_params.MinAbsArea.Value = 1234;
+        refinement_params.RangeLCPeakWidthSec.Value = "4-40";
+        Settings.Default.Reload();
+        var reopened = new RefinementParams();
+        Assert.Equal(1234, reopened.MinAbsArea.Value);
+        Assert.Equal(40, reopened.RangeLCPeakWidthSec.Extent.Max);
+    }
+
+    [Fact]
+    public void RangeTextThatDoesNotParseIsRefused()
+    {
+        var refinement_params = new RefinementParams();
+        refinement_params.ScanRange.Value = "300-1200";
+        Assert.Throws<FormatException>(() => refinement_params.ScanRange.Value = "1200-300");
+        Assert.Throws<FormatException>(() => refinement_params.ScanRange.Value = "wide");
+        Assert.Equal(300, refinement_params.ScanRange.Extent.Min);
+    }
+
+    [Fact]
+    public void AnalyzerChoiceSetsVisibleOptionsAndAcquisitionModes()
+    {
+        var refinement_params = new RefinementParams();
+        refinement_params.Analyzer.SelectedItem = AnalyzerType.TSQ;
+        refinement_params.AcquisitionType.SelectedItem = AcquisitionType.MS3;
+        refinement_params.SetAnalyzerVisibiltyState();
+        Assert.True(refinement_params.ScanRate.IsVisible);
+        Assert.True(refinement_params.IsMS3);
+        Assert.Equal(4, refinement_params.AcquisitionType.Items.Count);
+
+        refinement_params.Analyzer.SelectedItem = AnalyzerType.Orbitrap;
+        refinement_params.SetAnalyzerVisibiltyState();
+        Assert.False(refinement_params.ScanRate.IsVisible);
+        Assert.True(refinement_params.Resolution.IsVisible);
+        Assert.Equal(AcquisitionType.MS2, refinement_params.AcquisitionType.SelectedItem);
+        Assert.Equal(new[] { AcquisitionType.MS2 }, refinement_params.AcquisitionType.Items);
+    }
+
+    [Fact]
+    public void ScanPeriodFollowsTheAnalyzerRule()
+    {
+        var args = new SpeedArgs { Resolution = Resolution.R15000, ScanRangeDa = 1000, ScanRate = ScanRate.Rate125,
+            NumTransitions = 20, MinDwellMSec = 2 };
+        Assert.Equal(40, GetSpeedFuncMSecForAnalyzer(AnalyzerType.Orbitrap)(args));
+        Assert.Equal(13, GetSpeedFuncMSecForAnalyzer(AnalyzerType.TSQ)(args));
+        Assert.Equal(40, GetSpeedFuncMSecForAnalyzer(AnalyzerType.QQQ)(args));
+        Assert.Equal(10, GetSpeedFuncMSecForAnalyzer(AnalyzerType.TTOF)(args));
+        args.ActivationType = ActivationType.MS3;
+        Assert.Equal(26, GetSpeedFuncMSecForAnalyzer(AnalyzerType.TSQ)(args));
+    }
+
+    [Fact]
+    public void HostArgumentsJoinPathsSplitAtSpaces()
+    {
+        var args = new ParseSkylineArgs().Parse(new[] { @"C:\My", @"Data\report.csv", "conn-42", @"C:\docs\study", "one.sky" });
+        Assert.Equal(@"C:\My Data\report.csv", args.ReportPath);
+        Assert.Equal("conn-42", args.SkylineConnection);
+        Assert.Equal(@"C:\docs\study one.sky", args.SkylinePath);
+        Assert.Throws<ArgumentException>(() => new ParseSkylineArgs().Parse(new[] { "report.csv" }));
+    }
+}
