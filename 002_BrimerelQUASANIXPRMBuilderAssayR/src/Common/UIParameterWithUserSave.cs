@@ -47,6 +47,12 @@ namespace Brimerel.QUASANIX.PRMBuilder.Common
         {
         }
 
+        public override int Value
+        {
+            get { return base.Value; }
+            set { base.Value = value; OnPropertyChanged(nameof(SelectedItem)); }
+        }
+
         public T[] MyEnumArray
         {
             get { return _enum_array; }
@@ -58,7 +64,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.Common
         public T SelectedItem
         {
             get { return (T)Enum.ToObject(typeof(T), Value); }
-            set { Value = Convert.ToInt32(value); OnPropertyChanged(nameof(SelectedItem)); }
+            set { Value = Convert.ToInt32(value); }
         }
     }
 
