@@ -160,7 +160,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// header, is rethrown as an ApplicationException carrying the message and the fields of
         /// the last row read.
         /// </summary>
-        public static List<Transition> LoadTransitions(string file_name, ProgressReporter progress_reporter, out DocumentMode document_mode)
+        public static List<Transition> LoadTransitions(string file_name, IProgressReporter progress_reporter, out DocumentMode document_mode)
         {
             List<Transition> transitions = new List<Transition>();
             string[] fields = new string[0];

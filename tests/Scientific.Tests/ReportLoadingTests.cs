@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Brimerel.QUASANIX.PRMBuilder.AssayRefinement;
+using Brimerel.QUASANIX.PRMBuilder.AssayRefinement.Export;
+using Xunit;
+
+/// <summary>
+/// A report of two peptides, three transitions each, measured in run1.raw, loaded through the
+/// steps Report.OpenReport takes.
+/// </summary>
+public class ReportLoadingTests
+{
+    const string Header = "FileName,Peptide Modified Sequence,Molecule,Precursor Mz,Precursor Charge,Isotope Label Type," +
+        "Molecule List,Product Mz,Fragment Ion,Product Charge,Retention Time,Area,Height,Background,Shape Correlation," +
+        "Raw Times,Raw Intensities,Fwhm,Library Ion Mobility Value,Molecule List Locator,Precursor Locator,Transition Locator";
+
+    static readonly string Folder = Directory.CreateTempSubdirectory("report").FullName;
+
+    static string Row(string peptide, string protein, double mz, double rt, double height, int ion)
+    {
+        var times = Enumerable.Range(0, 61).Select(i => Math.Round(rt - 3 + i * 0.1, 1)).ToArray();
+        var intensities = times.Select(t => Math.Round(height * Math.Exp(-(t - rt) * (t - rt) / 0.02), 3)).ToArray();
+        string Join(double[] values) => string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+        return string.Join(",", "run1.raw", peptide, "", mz, 2, "light", protein, 300 + 100 * ion, $"y{ion}", 1, rt,
+            height * 0.5, height, 10, 0.99, $"\"{Join(times)}\"", $"\"{Join(intensities)}\"", 0.3, "",
+            $"P:{protein}", $"P:{protein}/{peptide}", $"T:{peptide}/y{ion}");
+    }
+
+    static string WriteReport(string name, IEnumerable<string> lines)
+    {
+        string path = Path.Combine(Folder, name);
+        File.WriteAllLines(path, lines);
+        File.WriteAllLines(Path.Combine(Folder, "run1.raw"), Enumerable.Range(0, 31)
+            .Select(i => $"{i + 1}\t{i}\t2\t0\t{400 + 4 * (i % 2)}\t4\t200\t1500\t300:{i} 400:5"));
+        return path;
+    }
+
+    static List<string> ReportLines() => new[] { Header }
+        .Concat(new[] { 1, 2, 3 }.Select(ion => Row("PEPTIDEK", "P1", 450.25, 10, 1000 * ion, ion)))
+        .Concat(new[] { 1, 2, 3 }.Select(ion => Row("SAMPLER", "P2", 400.7, 20, 100000 * ion, ion))).ToList();
+
+    [Fact]
+    public void ReportLoadsIntoRefinedPrecursorsChartsAndAssays()
+    {
+        string report = WriteReport("report.csv", ReportLines());
+        var refinement_params = new RefinementParams();
+        var reporter = new SilentProgress();
+
+        var transitions = Report.LoadTransitions(report, reporter, out DocumentMode mode);
+        Assert.Equal(6, transitions.Count);
+        Assert.Equal(DocumentMode.Protein, mode);
+
+        var raw_files = FindRawFiles.GetRawFileLocationsWithPossibleDialog(Report.ReduceRawFiles(transitions),
+            new List<string> { report, refinement_params.SkylineDocName });
+        refinement_params.RawFiles.Files = FindRawFiles.OrderFilesByDescendingDate(raw_files);
+        Assert.Equal(Path.Combine(Folder, "run1.raw"), Assert.Single(refinement_params.RawFiles.Files));
+
+        ResourceConstants.RTAlignConstantsFile = Path.Combine(AppContext.BaseDirectory, "Resources", "combine_multiple_files_template.txt");
+        var info = new AlignmentInfo(refinement_params.RawFiles.Files,
+            AlignmentManagement.LoadRTAlignParametersFromFile(refinement_params), reporter);
+        Assert.Equal(30, info.EndTimeMin);
+        Assert.True(info.IsDIASmallWindowOnly);
+        Assert.False(info.HasAlignmentScans || info.HasMS3Scans || info.IsGPF);
+        Assert.True(TargetedDIA.AreAllFilesTDIA(info));
+
+        refinement_params.DocumentMode = mode;
+        var precursors = Metrics.ReducePrecursorsToBestPerPrecCharge(Report.PackageTransitionsByPrecAndFile(transitions), refinement_params);
+        Report.CheckForTMTMods(precursors, refinement_params);
+        precursors = precursors.OrderBy(x => x.MedianRTMin).ToList();
+        Assert.Equal(new[] { 10.0, 20.0 }, precursors.Select(x => Math.Round(x.MedianRTMin, 1)));
+        Assert.False(refinement_params.HasTMTMods.Value);
+
+        var mass_range = ModificationUtils.GetMassRangeForDocumentState(refinement_params);
+        Assert.Equal((200.0, 1500.0), (mass_range.FirstMass, mass_range.LastMass));
+        var peak_width = ChartBoundaryUtils.GetPeakWidthBounds(precursors);
+        Assert.InRange(peak_width.Center, peak_width.Min, peak_width.Max);
+
+        refinement_params.Analyzer.SelectedItem = Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils.AnalyzerType.TSQ;
+        refinement_params.AcquisitionType.Value = 0;
+        refinement_params.MinAbsArea.Value = 0;
+        refinement_params.MinSignalToBackground.Value = 0;
+        refinement_params.MinRelativeArea.Value = 0;
+        refinement_params.MinTimeCorrelation.Value = -1;
+        refinement_params.MinGoodTransitions.Value = 1;
+        refinement_params.IsOptimizedScanRange.Value = true;
+        refinement_params.RangeLCPeakWidthSec.Value = "0-1000";
+        refinement_params.RangeRetentionTimeMin.Value = "0-30";
+        refinement_params.LCPeakWidthSec.Value = 20;
+        refinement_params.PointsPerPeak.Value = 10;
+        refinement_params.UpdateVariableParams();
+        var refined = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
+        Assert.Equal(2, refined.Count);
+
+        var data = new ChartDataTransitions();
+        data.ReinitializeHistograms(data.GetHistMaxima(refined));
+        data.SetData(refinement_params, refined);
+        Assert.Equal(6, data.AbsAreaHist.Counts.Sum());
+        Assert.Equal(2, data.NumTransitionsHist.Counts[2]);
+
+        var assays = Metrics.SplitPrecursorsIntoAssays(refined, precursors, refinement_params);
+        Assert.Equal(2, assays.SelectMany(x => x).Sum(x => x.Precursors.Count));
+        var series = new ChartDataSeries();
+        series.SetData(assays[0], refinement_params);
+        Assert.True(series.InstrumentTimeMSec.GetLength(0) > 0);
+
+        string priority = Path.Combine(Folder, "priority.csv");
+        File.WriteAllText(priority, "P2\n");
+        refinement_params.ProteinPriorityFile.LoadFile(priority);
+        Assert.Equal(new[] { "P2" }, refinement_params.ProteinPriorityFile.GetPrioritizedProteins());
+        var priority_result = NonUniqueAcquisitions.FindPriority(refined, precursors, refinement_params);
+        Assert.Equal("SAMPLER", priority_result.PriorityPrecursors.SelectMany(x => x).Single().CompoundName);
+        Assert.Equal("PEPTIDEK", priority_result.NonPriorityPrecursors.Single().CompoundName);
+        Assert.Equal("1/1 Prots.\n1 Precs.", refinement_params.SelectedPrioritizedProteins.Value);
+        refinement_params.ProteinPriorityFile.Clear();
+
+        refinement_params.MinAbsArea.Value = 10000;
+        var fewer = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
+        Assert.Equal("SAMPLER", Assert.Single(fewer).CompoundName);
+    }
+
+    [Fact]
+    public void ReportWithMissingColumnOrRawFileIsRefused()
+    {
+        var lines = ReportLines();
+        lines[0] = lines[0].Replace(",Fwhm", "");
+        string report = WriteReport("short.csv", lines);
+        var error = Assert.Throws<ApplicationException>(() => Report.LoadTransitions(report, new SilentProgress(), out _));
+        Assert.Contains("Expected 22 Header Columns, Got 21", error.Message);
+
+        var missing = FindRawFiles.GetRawFileLocationsWithPossibleDialog(new List<string> { "absent.raw" },
+            new List<string> { report }, new NoChoice());
+        Assert.Empty(missing);
+    }
+
+    class SilentProgress : Brimerel.QUASANIX.Common.SignalProcessing.IProgressReporter
+    {
+        public void SetProgressTextMessage(string message) { }
+        public void AppendProgressTextMessage(string message) { }
+        public void SetProgressAmount(int progress_percentage) { }
+        public bool IsCanceled => false;
+    }
+
+    class NoChoice : RawFiles
+    {
+        public override List<string> OpenFileDialog() => new List<string>();
+    }
+}
