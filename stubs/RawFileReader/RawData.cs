@@ -153,6 +153,7 @@ namespace BrimerelFisher.CommonCore.Data
 
         public void Dispose()
         {
+            _scans.Clear();
         }
     }
 }

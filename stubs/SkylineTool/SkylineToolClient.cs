@@ -1,11 +1,11 @@
 /*
  * Stand-in for the host's tool client (SkylineTool.SkylineToolClient), which connects an external
  * tool to a running host document. The host is not rebuilt: the connection names the host
- * process by its id ("<name>-<pid>" or "<pid>"), and deleted element locators are kept in
- * DeletedElements.
+ * process by its id ("<name>-<pid>" or "<pid>"), and the element locators it is asked to delete
+ * are appended, one a line, to "<connection>.deleted.txt" in the temporary folder.
  */
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace SkylineTool
@@ -22,7 +22,7 @@ namespace SkylineTool
 
         public string ToolName { get; }
 
-        public List<string> DeletedElements { get; } = new List<string>();
+        public string DeletedElementsFile => Path.Combine(Path.GetTempPath(), _connection_name + ".deleted.txt");
 
         public int GetProcessId()
         {
@@ -32,11 +32,14 @@ namespace SkylineTool
 
         public void DeleteElements(string[] element_locators)
         {
-            DeletedElements.AddRange(element_locators);
+            File.AppendAllLines(DeletedElementsFile, element_locators);
         }
+
+        public bool IsDisposed { get; private set; }
 
         public void Dispose()
         {
+            IsDisposed = true;
         }
     }
 }

@@ -72,7 +72,7 @@ public class AssayRefinementTests
     [Fact]
     public void HostArgumentsJoinPathsSplitAtSpaces()
     {
-        var args = new ParseSkylineArgs().Parse(new[] { @"C:\My", @"Data\report.csv", "conn-42", @"C:\docs\study", "one.sky" });
+        var args = new ParseSkylineArgs().Parse(new[] { @"C:\My", @"Data\report.csv", "conn-42" + Environment.NewLine, @"C:\docs\study", "one.sky" });
         Assert.Equal(@"C:\My Data\report.csv", args.ReportPath);
         Assert.Equal("conn-42", args.SkylineConnection);
         Assert.Equal(@"C:\docs\study one.sky", args.SkylinePath);

@@ -119,6 +119,8 @@ public class ReportLoadingTests
         refinement_params.MinAbsArea.Value = 10000;
         var fewer = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
         Assert.Equal("SAMPLER", Assert.Single(fewer).CompoundName);
+        Assert.All(Metrics.GetTransitionIsGoodEvaluations(precursors[0], refinement_params), x => Assert.False(x.IsGood));
+        Assert.All(Metrics.GetTransitionIsGoodEvaluations(precursors[1], refinement_params), x => Assert.True(x.IsGood));
     }
 
     [Fact]

@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Brimerel.QUASANIX.PRMBuilder.AssayRefinement;
 
 namespace Brimerel.QUASANIX.PRMBuilder.Common
@@ -23,18 +24,13 @@ namespace Brimerel.QUASANIX.PRMBuilder.Common
         /// </summary>
         public bool CheckAroundProcessAndSet(SkylineTool.SkylineToolClient client)
         {
-            try
+            Process host = Process.GetProcesses().FirstOrDefault(x => x.Id == client.GetProcessId());
+            string host_file = host?.MainModule?.FileName;
+            string runner = host_file == null ? null : Path.Combine(Path.GetDirectoryName(host_file), RunnerFileName);
+            if (runner != null && File.Exists(runner))
             {
-                string host_file = Process.GetProcessById(client.GetProcessId()).MainModule?.FileName;
-                string runner = Path.Combine(Path.GetDirectoryName(host_file) ?? string.Empty, RunnerFileName);
-                if (host_file != null && File.Exists(runner))
-                {
-                    SetPath(runner);
-                    return true;
-                }
-            }
-            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
-            {
+                SetPath(runner);
+                return true;
             }
             return false;
         }
