@@ -657,7 +657,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         //  if some Raw Files haven't been processed but others have.
         //**********************************************************************
         public static List<Precursor> SetNeighborInformation(List<Precursor> precursors,
-             RefinementParams refinement_params,  ProgressReporter progress_reporter)
+             RefinementParams refinement_params,  IProgressReporter progress_reporter)
         {
             // Points to the full paths for each Raw File
             var full_raw_file_paths = refinement_params.RawFiles.Files;

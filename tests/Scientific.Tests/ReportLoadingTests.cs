@@ -19,23 +19,45 @@ public class ReportLoadingTests
 
     static readonly string Folder = Directory.CreateTempSubdirectory("report").FullName;
 
-    static string Row(string peptide, string protein, double mz, double rt, double height, int ion)
+    static string Row(string peptide, string protein, double mz, double rt, double height, int ion, string raw_file = "run1.raw")
     {
         var times = Enumerable.Range(0, 61).Select(i => Math.Round(rt - 3 + i * 0.1, 1)).ToArray();
         var intensities = times.Select(t => Math.Round(height * Math.Exp(-(t - rt) * (t - rt) / 0.02), 3)).ToArray();
         string Join(double[] values) => string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
-        return string.Join(",", "run1.raw", peptide, "", mz, 2, "light", protein, 300 + 100 * ion, $"y{ion}", 1, rt,
+        return string.Join(",", raw_file, peptide, "", mz, 2, "light", protein, 300 + 100 * ion, $"y{ion}", 1, rt,
             height * 0.5, height, 10, 0.99, $"\"{Join(times)}\"", $"\"{Join(intensities)}\"", 0.3, "",
             $"P:{protein}", $"P:{protein}/{peptide}", $"T:{peptide}/y{ion}");
     }
 
-    static string WriteReport(string name, IEnumerable<string> lines)
+    static string WriteReport(string name, IEnumerable<string> lines, string raw_name = "run1.raw", IEnumerable<string> raw_lines = null)
     {
         string path = Path.Combine(Folder, name);
         File.WriteAllLines(path, lines);
-        File.WriteAllLines(Path.Combine(Folder, "run1.raw"), Enumerable.Range(0, 31)
+        File.WriteAllLines(Path.Combine(Folder, raw_name), raw_lines ?? Enumerable.Range(0, 31)
             .Select(i => $"{i + 1}\t{i}\t2\t0\t{400 + 4 * (i % 2)}\t4\t200\t1500\t300:{i} 400:5"));
         return path;
+    }
+
+    /// <summary>
+    /// Seven adjacent 4 m/z windows centred 390 to 414, one scan each every 0.1 min. The fragments
+    /// of both peptides elute in window 402, at half height in its lower neighbour 398 and at a tenth
+    /// in the others.
+    /// </summary>
+    static IEnumerable<string> TargetedDIAScans(params double[] widths)
+    {
+        int scan = 0;
+        for (int step = 0; step <= 300; ++step)
+        {
+            double t = step / 10.0;
+            double level = Math.Exp(-(t - 10) * (t - 10) / 0.02) * 1000 + Math.Exp(-(t - 20) * (t - 20) / 0.02) * 100000;
+            for (int window = 0; window < widths.Length; ++window)
+            {
+                double scale = window == 3 ? 1 : window == 2 ? 0.5 : 0.1;
+                string peaks = string.Join(" ", new[] { 1, 2, 3 }.Select(ion =>
+                    FormattableString.Invariant($"{300 + 100 * ion}:{Math.Round(level * scale * ion, 3)}")));
+                yield return FormattableString.Invariant($"{++scan}\t{t}\t2\t0\t{390 + 4 * window}\t{widths[window]}\t200\t1500\t{peaks}");
+            }
+        }
     }
 
     static List<string> ReportLines() => new[] { Header }
@@ -135,6 +157,47 @@ public class ReportLoadingTests
         var missing = FindRawFiles.GetRawFileLocationsWithPossibleDialog(new List<string> { "absent.raw" },
             new List<string> { report }, new NoChoice());
         Assert.Empty(missing);
+    }
+
+    [Fact]
+    public void TargetedDIANeighbourInformationIsComputedAndCached()
+    {
+        var lines = new[] { Header }
+            .Concat(new[] { 1, 2, 3 }.Select(ion => Row("PEPTIDEK", "P1", 401.0, 10, 1000 * ion, ion, "tdia.raw")))
+            .Concat(new[] { 1, 2, 3 }.Select(ion => Row("SAMPLER", "P2", 401.5, 20, 100000 * ion, ion, "tdia.raw")));
+        string report = WriteReport("tdia.csv", lines, "tdia.raw", TargetedDIAScans(4, 4, 4, 4, 4, 4, 4));
+        string raw_file = Path.ChangeExtension(report, ".raw");
+        var refinement_params = new RefinementParams();
+        var reporter = new SilentProgress();
+        var transitions = Report.LoadTransitions(report, reporter, out _);
+        var precursors = Metrics.ReducePrecursorsToBestPerPrecCharge(Report.PackageTransitionsByPrecAndFile(transitions), refinement_params);
+        refinement_params.RawFiles.Files = new List<string> { raw_file };
+        var info = new AlignmentInfo(refinement_params.RawFiles.Files, new RetentionTimeAlignment.ControlParams(), reporter);
+        refinement_params.AreAllFilesTDIA = TargetedDIA.AreAllFilesTDIA(info);
+        Assert.True(refinement_params.AreAllFilesTDIA);
+        Assert.True(TargetedDIA.ShouldComputeInfo(precursors));
+
+        var with_info = TargetedDIA.SetNeighborInformation(precursors, refinement_params, reporter);
+        Assert.Equal(2, with_info.Count);
+        foreach (var precursor in with_info)
+        {
+            var tdia = precursor.TDIAPrecursor;
+            Assert.Equal((3, 7), (tdia.NumTransitions, tdia.NumNeighbors));
+            Assert.True(tdia.Areas[0, 3] > 0);
+            Assert.Equal(tdia.Areas[0, 3] / 2, tdia.Areas[0, 2], 0);
+            Assert.Equal(tdia.Areas[0, 3] / 10, tdia.Areas[0, 4], 0);
+            Assert.True(tdia.Correlations[0, 3] > 0.99);
+        }
+        Assert.Equal(4 * TargetedDIA.OPT_DIA_SLOPE, TargetedDIA.GetIsolationWidth(with_info), 6);
+        Assert.True(TargetedDIA.GetPrecursorRange(with_info, 4) < 401.0);
+
+        var cached = new TDIAFile(TargetedDIA.GetSerializedTDIAName(raw_file));
+        Assert.Equal(2, cached.Precursors.Count);
+        Assert.All(with_info, p => Assert.Equal(p.TDIAPrecursor, cached.NameToPrecursor[TargetedDIA.GetTDIAPrecursorName(p)]));
+
+        File.WriteAllLines(raw_file, TargetedDIAScans(4, 4, 4, 5, 4, 4, 4));
+        info = new AlignmentInfo(refinement_params.RawFiles.Files, new RetentionTimeAlignment.ControlParams(), reporter);
+        Assert.False(TargetedDIA.AreAllFilesTDIA(info));
     }
 
     class SilentProgress : Brimerel.QUASANIX.Common.SignalProcessing.IProgressReporter
