@@ -71,7 +71,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// ends up as the new shift set name for a multi-file GPF run and as an empty string in
         /// every other case.
         /// </summary>
-        public static void CreateAlignmentData(RefinementParams refinement_params, ProgressReporter progress_reporter = null)
+        public static void CreateAlignmentData(RefinementParams refinement_params, IProgressReporter progress_reporter = null)
         {
             List<string> raw_files = refinement_params.RawFiles.Files;
 

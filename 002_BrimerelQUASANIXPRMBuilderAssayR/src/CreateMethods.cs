@@ -554,7 +554,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// transition list when the analyzer type is AnalyzerType.Altis, otherwise the precursor
         /// list, and returns a transition file path.
         /// </summary>
-        public string ExportPrecursorFiles(List<List<Acquisition>> acquisition_lists, RefinementParams refinement_params, ProgressReporter progress_reporter)
+        public string ExportPrecursorFiles(List<List<Acquisition>> acquisition_lists, RefinementParams refinement_params, IProgressReporter progress_reporter)
         {
             progress_reporter.SetProgressTextMessage("Exporting Method");
             bool is_altis = refinement_params.GetAnalyzerType() == AnalyzerType.Altis;
@@ -712,7 +712,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// XML to the method template and saves a .meth file in the template's folder.
         /// </summary>
         public void ExportMethodFiles(List<List<Acquisition>> acquisition_lists, RefinementParams refinement_params,
-            ProgressReporter progress_reporter)
+            IProgressReporter progress_reporter)
         {
             if (refinement_params.CanExportMethods &&
                 refinement_params.GetAnalyzerType() == AnalyzerType.Quantiva &&
@@ -959,7 +959,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// file, and import the transition list. The optional group adds the light label type. Runs
         /// them through the runner and blocks until it exits.
         /// </summary>
-        public void ExportSkylineFile(string trans_list_file_name, RefinementParams refinement_params, ProgressReporter progress_reporter)
+        public void ExportSkylineFile(string trans_list_file_name, RefinementParams refinement_params, IProgressReporter progress_reporter)
         {
             if (CanExportSkylineFile(refinement_params))
             {

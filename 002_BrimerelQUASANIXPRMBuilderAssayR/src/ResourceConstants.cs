@@ -12,7 +12,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 {
     public static class ResourceConstants
     {
-        public static string Directory = AppDomain.CurrentDomain.BaseDirectory + "\\Resources\\";
+        public static string Directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources") + Path.DirectorySeparatorChar;
 
         /// <summary>
         /// Static initializers run in textual order, so Directory must stay above this map and

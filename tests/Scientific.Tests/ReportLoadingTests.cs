@@ -19,12 +19,12 @@ public class ReportLoadingTests
 
     static readonly string Folder = Directory.CreateTempSubdirectory("report").FullName;
 
-    static string Row(string peptide, string protein, double mz, double rt, double height, int ion, string raw_file = "run1.raw")
+    static string Row(string peptide, string protein, double mz, double rt, double height, int ion, string raw_file = "run1.raw", string label = "light")
     {
         var times = Enumerable.Range(0, 61).Select(i => Math.Round(rt - 3 + i * 0.1, 1)).ToArray();
         var intensities = times.Select(t => Math.Round(height * Math.Exp(-(t - rt) * (t - rt) / 0.02), 3)).ToArray();
         string Join(double[] values) => string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
-        return string.Join(",", raw_file, peptide, "", mz, 2, "light", protein, 300 + 100 * ion, $"y{ion}", 1, rt,
+        return string.Join(",", raw_file, peptide, "", mz, 2, label, protein, 300 + 100 * ion, $"y{ion}", 1, rt,
             height * 0.5, height, 10, 0.99, $"\"{Join(times)}\"", $"\"{Join(intensities)}\"", 0.3, "",
             $"P:{protein}", $"P:{protein}/{peptide}", $"T:{peptide}/y{ion}");
     }
@@ -80,7 +80,6 @@ public class ReportLoadingTests
         refinement_params.RawFiles.Files = FindRawFiles.OrderFilesByDescendingDate(raw_files);
         Assert.Equal(Path.Combine(Folder, "run1.raw"), Assert.Single(refinement_params.RawFiles.Files));
 
-        ResourceConstants.RTAlignConstantsFile = Path.Combine(AppContext.BaseDirectory, "Resources", "combine_multiple_files_template.txt");
         var info = new AlignmentInfo(refinement_params.RawFiles.Files,
             AlignmentManagement.LoadRTAlignParametersFromFile(refinement_params), reporter);
         Assert.Equal(30, info.EndTimeMin);
@@ -198,6 +197,110 @@ public class ReportLoadingTests
         File.WriteAllLines(raw_file, TargetedDIAScans(4, 4, 4, 5, 4, 4, 4));
         info = new AlignmentInfo(refinement_params.RawFiles.Files, new RetentionTimeAlignment.ControlParams(), reporter);
         Assert.False(TargetedDIA.AreAllFilesTDIA(info));
+    }
+
+    /// <summary>The thresholds every transition of the test reports passes, on an ion trap.</summary>
+    static RefinementParams OpenParams()
+    {
+        var refinement_params = new RefinementParams();
+        refinement_params.Analyzer.SelectedItem = Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils.AnalyzerType.TSQ;
+        refinement_params.AcquisitionType.Value = 0;
+        refinement_params.MinAbsArea.Value = 0;
+        refinement_params.MinSignalToBackground.Value = 0;
+        refinement_params.MinRelativeArea.Value = 0;
+        refinement_params.MinTimeCorrelation.Value = -1;
+        refinement_params.MinGoodTransitions.Value = 1;
+        refinement_params.IsOptimizedScanRange.Value = true;
+        refinement_params.RangeLCPeakWidthSec.Value = "0-1000";
+        refinement_params.RangeRetentionTimeMin.Value = "0-30";
+        refinement_params.LCPeakWidthSec.Value = 20;
+        refinement_params.PointsPerPeak.Value = 10;
+        refinement_params.IsAbsoluteQuan.Value = false;
+        refinement_params.OutputBaseName.Value = "assay";
+        refinement_params.UpdateVariableParams();
+        return refinement_params;
+    }
+
+    [Fact]
+    public void MethodFilesAreWrittenForTheRefinedAssay()
+    {
+        var lines = new[] { Header }
+            .Concat(new[] { 1, 2, 3 }.Select(ion => Row("PEPTIDEK", "P1", 450.25, 10, 1000 * ion, ion)))
+            .Concat(new[] { 1, 2, 3 }.Select(ion => Row("SAMPLER", "P2", 400.7, 20, 100000 * ion, ion, label: "heavy")));
+        string report = WriteReport("methods.csv", lines);
+        var refinement_params = OpenParams();
+        refinement_params.ReportFileName.SetPath(report);
+        refinement_params.EndTimeMin = 30;
+        var transitions = Report.LoadTransitions(report, new SilentProgress(), out _);
+        var precursors = Metrics.ReducePrecursorsToBestPerPrecCharge(Report.PackageTransitionsByPrecAndFile(transitions), refinement_params);
+        var refined = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
+        var assays = Metrics.SplitPrecursorsIntoAssays(refined, precursors, refinement_params);
+        var create_methods = new CreateMethods();
+
+        string transition_file = create_methods.ExportPrecursorFiles(assays, refinement_params, new SilentProgress());
+        Assert.Equal(7, File.ReadAllLines(transition_file).Length);
+        Assert.Equal(7, File.ReadAllLines(Path.Combine(Folder, "assay_0_trans_metrics.csv")).Length);
+        var precursor_rows = File.ReadAllLines(Path.Combine(Folder, "assay_0_precursors.csv"));
+        Assert.Equal(CreateMethods.BASE_PRECURSOR_HEADER, precursor_rows[0]);
+        var peptide_row = precursor_rows[1].Split(',');
+        Assert.Equal(new[] { "PEPTIDEK", "450.2500", "2" }, peptide_row.Take(3));
+        Assert.InRange(10.0, double.Parse(peptide_row[3], CultureInfo.InvariantCulture), double.Parse(peptide_row[4], CultureInfo.InvariantCulture));
+        Assert.Equal(new[] { "Positive", "390-610", "P1" }, peptide_row.Skip(5));
+
+        refinement_params.IsAbsoluteQuan.Value = true;
+        create_methods.ExportPrecursorFiles(assays, refinement_params, new SilentProgress());
+        precursor_rows = File.ReadAllLines(Path.Combine(Folder, "assay_0_precursors.csv"));
+        Assert.Equal(new[] { "SAMPLER[+10]", "SAMPLER" }, precursor_rows.Skip(1).Select(x => x.Split(',')[0]));
+        Assert.StartsWith("SAMPLER,395.6959,2,", precursor_rows[2]);
+
+        var template = new System.Xml.XmlDocument();
+        template.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "th_tms2_template.xml"));
+        Assert.Equal("CycleTime", create_methods.GetNode(template, "//Modification/Experiment/TMSnScan/CycleTime").Name);
+        var error = Assert.Throws<ApplicationException>(() => create_methods.GetNode(template, "//Modification/Experiment/TMSnScan/MS3ScanRate"));
+        Assert.Equal("Could not access element at //Modification/Experiment/TMSnScan/MS3ScanRate", error.Message);
+
+        string method = Path.Combine(Folder, "template.meth");
+        File.WriteAllText(method, "<Method><ExperimentData IsRTNavigator=\"false\"/><ExperimentData IsRTNavigator=\"true\"/></Method>");
+        Assert.True(create_methods.MethodHasBackgroundNavigator(method, create_methods.GetMethodXML()));
+        Assert.False(create_methods.MethodHasBackgroundNavigator(Path.Combine(Folder, "none.meth"), create_methods.GetMethodXML()));
+    }
+
+    [Fact]
+    public void RunnerGetsTheComposedBatchCommands()
+    {
+        var commands = Brimerel.QUASANIX.PRMBuilder.Common.SkylineCommandLine.ComposeCommands(new List<List<string>>
+        {
+            new List<string> { "--in=\"a.sky\"", "--save" },
+            new List<string> { "--refine-label-type=light", "--save" }
+        });
+        Assert.Equal(new[] { "--in=\"a.sky\" --save", "--refine-label-type=light --save" }, commands);
+        var output = new List<string>();
+        var args = new Brimerel.QUASANIX.PRMBuilder.Common.SkylineCommandLineArgs
+        {
+            BatchCommands = commands,
+            BatchFilePath = Path.Combine(Folder, "run_bat.txt"),
+            SkylineRunnerPath = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "SkylineRunner.exe" : "SkylineRunner"),
+            OutputCallBackFunc = (sender, line) => { lock (output) output.Add(line.Data); }
+        };
+        Brimerel.QUASANIX.PRMBuilder.Common.SkylineCommandLine.Run(args).WaitForExit();
+        Assert.Equal(commands.Select(x => "Running: " + x), output.Where(x => !string.IsNullOrEmpty(x)));
+    }
+
+    [Fact]
+    public void AlignmentDataCombinesSmallDIAWindowsIntoTheControlFile()
+    {
+        WriteReport("align.csv", ReportLines(), "align.raw", TargetedDIAScans(4, 4, 4, 4, 4, 4, 4));
+        var refinement_params = OpenParams();
+        refinement_params.RawFiles.Files = new List<string> { Path.Combine(Folder, "align.raw") };
+        refinement_params.HasRepeatedScans = true;
+        refinement_params.CombineSmallDIAWindows.IsVisible = true;
+        refinement_params.CombineSmallDIAWindows.Value = true;
+        AlignmentManagement.CreateAlignmentData(refinement_params, new SilentProgress());
+        string control_file = RetentionTimeAlignment.FileNameConversions.ConvertFileToControlFile(refinement_params.RawFiles.Files[0]);
+        var control = new RetentionTimeAlignment.ControlDataAndParams(control_file).Data.Single();
+        Assert.Equal((200.0, 1000.0, 50f), (control.ScanDef.FirstMass, control.ScanDef.LastMass, control.ScanDef.IsolationWidth));
+        Assert.True(AlignmentManagement.RTBinExistsWithCorrectAnalyzer(control_file, refinement_params));
+        Assert.Equal(string.Empty, refinement_params.RTShiftsetName);
     }
 
     class SilentProgress : Brimerel.QUASANIX.Common.SignalProcessing.IProgressReporter
