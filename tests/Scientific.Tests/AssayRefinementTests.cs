@@ -4,6 +4,7 @@ using Brimerel.QUASANIX.PRMBuilder.AssayRefinement.Properties;
 using Xunit;
 using static Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils;
 
+[Collection("User settings")]
 public class AssayRefinementTests
 {
     [Fact]

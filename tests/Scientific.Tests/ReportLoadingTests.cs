@@ -11,6 +11,7 @@ using Xunit;
 /// A report of two peptides, three transitions each, measured in run1.raw, loaded through the
 /// steps Report.OpenReport takes.
 /// </summary>
+[Collection("User settings")]
 public class ReportLoadingTests
 {
     const string Header = "FileName,Peptide Modified Sequence,Molecule,Precursor Mz,Precursor Charge,Isotope Label Type," +
