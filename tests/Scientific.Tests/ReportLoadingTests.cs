@@ -69,7 +69,7 @@ public class ReportLoadingTests
     public void ReportLoadsIntoRefinedPrecursorsChartsAndAssays()
     {
         string report = WriteReport("report.csv", ReportLines());
-        var refinement_params = new RefinementParams();
+        var refinement_params = OpenParams();
         var reporter = new SilentProgress();
 
         var transitions = Report.LoadTransitions(report, reporter, out DocumentMode mode);
@@ -100,19 +100,6 @@ public class ReportLoadingTests
         var peak_width = ChartBoundaryUtils.GetPeakWidthBounds(precursors);
         Assert.InRange(peak_width.Center, peak_width.Min, peak_width.Max);
 
-        refinement_params.Analyzer.SelectedItem = Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils.AnalyzerType.TSQ;
-        refinement_params.AcquisitionType.Value = 0;
-        refinement_params.MinAbsArea.Value = 0;
-        refinement_params.MinSignalToBackground.Value = 0;
-        refinement_params.MinRelativeArea.Value = 0;
-        refinement_params.MinTimeCorrelation.Value = -1;
-        refinement_params.MinGoodTransitions.Value = 1;
-        refinement_params.IsOptimizedScanRange.Value = true;
-        refinement_params.RangeLCPeakWidthSec.Value = "0-1000";
-        refinement_params.RangeRetentionTimeMin.Value = "0-30";
-        refinement_params.LCPeakWidthSec.Value = 20;
-        refinement_params.PointsPerPeak.Value = 10;
-        refinement_params.UpdateVariableParams();
         var refined = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
         Assert.Equal(2, refined.Count);
 
