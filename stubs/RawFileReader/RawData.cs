@@ -69,7 +69,9 @@ namespace BrimerelFisher.CommonCore.Data
         public double[] Masses { get; set; }
         public double[] Intensities { get; set; }
 
-        public string Filter => MSOrder <= 1
+        private string _filter;
+
+        public string Filter => _filter ??= MSOrder <= 1
             ? string.Format(CultureInfo.InvariantCulture, "ms [{0:F2}-{1:F2}]", FirstMass, LastMass)
             : string.Format(CultureInfo.InvariantCulture, "ms{0} {1:F4}@{2:F2} [{3:F2}-{4:F2}]", MSOrder, PrecursorMz, IsolationWidth, FirstMass, LastMass);
     }
@@ -123,7 +125,7 @@ namespace BrimerelFisher.CommonCore.Data
         /// <summary>The scan closest in time, or 0 for a file without scans.</summary>
         public int ScanNumberFromRetentionTime(double retention_time_min)
         {
-            return _scans.OrderBy(s => Math.Abs(s.RetentionTimeMin - retention_time_min)).Select(s => s.ScanNumber).FirstOrDefault();
+            return _scans.MinBy(s => Math.Abs(s.RetentionTimeMin - retention_time_min))?.ScanNumber ?? 0;
         }
 
         /// <summary>
