@@ -700,10 +700,16 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message);
+                ShowMessage(ex.Message);
             }
             return rt_bin_file;
         }
+
+        /// <summary>
+        /// Kept out of the export methods so that they compile where no WPF runtime is present.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowMessage(string message) => MessageBox.Show(message);
 
         /// <summary>
         /// Runs only when methods can be exported, the analyzer is AnalyzerType.Quantiva and a
@@ -1105,7 +1111,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 {
                     // Exceptions raised while building or running the batch are shown in a message
                     // box and not rethrown.
-                    System.Windows.MessageBox.Show(ex.Message);
+                    ShowMessage(ex.Message);
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using Brimerel.QUASANIX.PRMBuilder.AssayRefinement;
 using Brimerel.QUASANIX.PRMBuilder.AssayRefinement.Export;
 using Xunit;
+using static Brimerel.QUASANIX.Common.SignalProcessing.InstTimeUtils;
 
 /// <summary>
 /// A report of two peptides, three transitions each, measured in run1.raw, loaded through the
@@ -209,20 +210,56 @@ public class ReportLoadingTests
         return refinement_params;
     }
 
+    static List<List<Acquisition>> Assays(string report, RefinementParams refinement_params)
+    {
+        refinement_params.ReportFileName.SetPath(report);
+        refinement_params.EndTimeMin = 30;
+        var transitions = Report.LoadTransitions(report, new SilentProgress(), out _);
+        var precursors = Metrics.ReducePrecursorsToBestPerPrecCharge(Report.PackageTransitionsByPrecAndFile(transitions), refinement_params);
+        var refined = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
+        return Metrics.SplitPrecursorsIntoAssays(refined, precursors, refinement_params);
+    }
+
+    [Fact]
+    public void MethodAndHostDocumentAreExportedForTheIonTrap()
+    {
+        var refinement_params = OpenParams();
+        var assays = Assays(WriteReport("export.csv", ReportLines()), refinement_params);
+        var create_methods = new CreateMethods();
+        string template = Path.Combine(Folder, "trap.meth");
+        File.WriteAllText(template, "<Method><ExperimentData IsRTNavigator=\"false\"/><GlobalMethodSettings/></Method>");
+        refinement_params.MethodTemplateName.SetPath(template);
+        refinement_params.CanExportMethods = true;
+        refinement_params.AcquisitionType.SelectedItem = AcquisitionType.MS2;
+        create_methods.ExportMethodFiles(assays, refinement_params, new SilentProgress());
+        Assert.False(File.Exists(Path.Combine(Folder, "assay.meth")));
+
+        refinement_params.AcquisitionType.SelectedItem = AcquisitionType.TMS2;
+        create_methods.ExportMethodFiles(assays, refinement_params, new SilentProgress());
+        var method = new System.Xml.XmlDocument();
+        method.Load(Path.Combine(Folder, "assay.meth"));
+        Assert.Equal("20.00", method.SelectSingleNode("//GlobalMethodSettings/LCPeakWidth").InnerText);
+        Assert.Equal(new[] { "450.2500", "400.7000" }, method.SelectNodes("//MassList/MassListRecord/MOverZ").Cast<System.Xml.XmlNode>().Select(x => x.InnerText));
+        Assert.Equal("Positive", method.SelectSingleNode("//MassListRecord/Polarity").InnerText);
+
+        refinement_params.SkylineRunnerPath.SetPath(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "SkylineRunner.exe" : "SkylineRunner"));
+        refinement_params.SkylineDocName = Path.Combine(Folder, "study.sky");
+        File.WriteAllText(refinement_params.SkylineDocName, "");
+        string transition_file = create_methods.ExportPrecursorFiles(assays, refinement_params, new SilentProgress());
+        create_methods.ExportSkylineFile(transition_file, refinement_params, new SilentProgress());
+        var log = File.ReadAllLines(Path.Combine(Folder, "assay_log.txt")).Where(x => x.Length > 0).ToList();
+        Assert.Equal(File.ReadAllLines(Path.Combine(Folder, "assay_bat.txt")).Select(x => "Running: " + x), log);
+        Assert.StartsWith($"Running: --in=\"{refinement_params.SkylineDocName}\" --out=", log[0]);
+    }
+
     [Fact]
     public void MethodFilesAreWrittenForTheRefinedAssay()
     {
         var lines = new[] { Header }
             .Concat(new[] { 1, 2, 3 }.Select(ion => Row("PEPTIDEK", "P1", 450.25, 10, 1000 * ion, ion)))
             .Concat(new[] { 1, 2, 3 }.Select(ion => Row("SAMPLER", "P2", 400.7, 20, 100000 * ion, ion, label: "heavy")));
-        string report = WriteReport("methods.csv", lines);
         var refinement_params = OpenParams();
-        refinement_params.ReportFileName.SetPath(report);
-        refinement_params.EndTimeMin = 30;
-        var transitions = Report.LoadTransitions(report, new SilentProgress(), out _);
-        var precursors = Metrics.ReducePrecursorsToBestPerPrecCharge(Report.PackageTransitionsByPrecAndFile(transitions), refinement_params);
-        var refined = Metrics.RefinePrecursorsByUserParams(precursors, refinement_params);
-        var assays = Metrics.SplitPrecursorsIntoAssays(refined, precursors, refinement_params);
+        var assays = Assays(WriteReport("methods.csv", lines), refinement_params);
         var create_methods = new CreateMethods();
 
         string transition_file = create_methods.ExportPrecursorFiles(assays, refinement_params, new SilentProgress());

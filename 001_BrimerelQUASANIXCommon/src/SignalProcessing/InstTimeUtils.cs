@@ -28,7 +28,7 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
             Exactive,
             Eclipse,
             Altis,
-            Quantiva
+            Quantiva = TSQ
         }
 
         public enum AcquisitionType
@@ -127,7 +127,6 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
                     return TrapPeriodMSec;
                 case AnalyzerType.QQQ:
                 case AnalyzerType.Altis:
-                case AnalyzerType.Quantiva:
                     return TripleQuadPeriodMSec;
                 case AnalyzerType.Astral:
                     return args => Math.Max(AstralMinScanMSec, args.MinDwellMSec);
