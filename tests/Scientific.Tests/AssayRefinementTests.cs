@@ -47,7 +47,7 @@ public class AssayRefinementTests
         refinement_params.SetAnalyzerVisibiltyState();
         Assert.True(refinement_params.ScanRate.IsVisible);
         Assert.True(refinement_params.IsMS3);
-        Assert.Equal(4, refinement_params.AcquisitionType.Items.Count);
+        Assert.Equal(new[] { AcquisitionType.MS2, AcquisitionType.MS3 }, refinement_params.AcquisitionType.Items);
 
         refinement_params.Analyzer.SelectedItem = AnalyzerType.Orbitrap;
         refinement_params.SetAnalyzerVisibiltyState();

@@ -230,10 +230,6 @@ public class ReportLoadingTests
         File.WriteAllText(template, "<Method><ExperimentData IsRTNavigator=\"false\"/><GlobalMethodSettings/></Method>");
         refinement_params.MethodTemplateName.SetPath(template);
         refinement_params.CanExportMethods = true;
-        refinement_params.AcquisitionType.SelectedItem = AcquisitionType.MS2;
-        create_methods.ExportMethodFiles(assays, refinement_params, new SilentProgress());
-        Assert.False(File.Exists(Path.Combine(Folder, "assay.meth")));
-
         refinement_params.AcquisitionType.SelectedItem = AcquisitionType.TMS2;
         create_methods.ExportMethodFiles(assays, refinement_params, new SilentProgress());
         var method = new System.Xml.XmlDocument();
@@ -241,6 +237,16 @@ public class ReportLoadingTests
         Assert.Equal("20.00", method.SelectSingleNode("//GlobalMethodSettings/LCPeakWidth").InnerText);
         Assert.Equal(new[] { "450.2500", "400.7000" }, method.SelectNodes("//MassList/MassListRecord/MOverZ").Cast<System.Xml.XmlNode>().Select(x => x.InnerText));
         Assert.Equal("Positive", method.SelectSingleNode("//MassListRecord/Polarity").InnerText);
+
+        refinement_params.AcquisitionType.SelectedItem = AcquisitionType.TMS3;
+        refinement_params.ScanRate.Value = (int)ScanRate.Rate200;
+        create_methods.ExportMethodFiles(assays, refinement_params, new SilentProgress());
+        method.Load(Path.Combine(Folder, "assay.meth"));
+        Assert.Equal("Rate200", method.SelectSingleNode("//TMSnScan/MS3ScanRate").InnerText);
+        var records = method.SelectNodes("//MassList/MassListRecord").Cast<System.Xml.XmlNode>().ToList();
+        Assert.Equal(new[] { "0", "0", "1", "1" }, records.Select(x => x["GroupID"].InnerText));
+        string products = "400.0000,500.0000,600.0000";
+        Assert.Equal(new[] { "450.2500", products, "400.7000", products }, records.Select(x => x["MOverZ"].InnerText));
 
         refinement_params.SkylineRunnerPath.SetPath(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "SkylineRunner.exe" : "SkylineRunner"));
         refinement_params.SkylineDocName = Path.Combine(Folder, "study.sky");

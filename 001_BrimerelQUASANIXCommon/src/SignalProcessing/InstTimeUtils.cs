@@ -5,11 +5,12 @@
  *     step) plus a fixed overhead; an MS3 scan adds a second transient.
  *   Ion trap (TSQ, also called Trap): scan range over scan rate (Da / kDa/s = ms) plus overhead;
  *     MS3 scans the range twice.
- *   Triple quadrupoles (QQQ, Altis, Quantiva): one dwell per transition.
+ *   Triple quadrupoles (QQQ, Altis): one dwell per transition.
  *   Astral and TTOF: the minimum dwell, never below the analyzer's shortest scan.
  */
 using System;
 using System.ComponentModel;
+using System.Linq;
 
 namespace Brimerel.QUASANIX.Common.SignalProcessing
 {
@@ -35,8 +36,8 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
         {
             MS2,
             MS3,
-            TMS2,
-            TMS3
+            TMS2 = MS2,
+            TMS3 = MS3
         }
 
         public enum ActivationType
@@ -138,13 +139,14 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
         }
 
         /// <summary>
-        /// The ion trap offers MS3 and the triggered modes; every other analyzer acquires MS2 only.
+        /// The ion trap offers MS2 and MS3 (the triggered TMS2 and TMS3 name the same values), each listed
+        /// once; every other analyzer acquires MS2 only.
         /// </summary>
         public static AcquisitionType[] AcquisitionModesForAnalyzer(AnalyzerType analyzer)
         {
             if (analyzer == AnalyzerType.TSQ)
             {
-                return (AcquisitionType[])Enum.GetValues(typeof(AcquisitionType));
+                return ((AcquisitionType[])Enum.GetValues(typeof(AcquisitionType))).Distinct().ToArray();
             }
             return new[] { AcquisitionType.MS2 };
         }
