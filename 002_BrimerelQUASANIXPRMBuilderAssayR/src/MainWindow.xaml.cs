@@ -1,12 +1,12 @@
 /*
  * Connects the main window's controls to shared parameter objects and sends each user edit to a
- * report manager that redraws the charts. The constructor sets each control's DataContext to one
- * parameter object, so the XAML bindings read Value, IsEnabled, IsVisible and Items from it. It
- * then builds the chart wrappers and a ReportManagement object, which receives the parameters,
- * titles, charts and the tool-enable flag. Event handlers turn key presses, checkbox toggles and
- * combo selections into calls to UpdateUserMetricsCharts or UpdateAssayCharts. A report is loaded
- * from the file picker, the reload button, or LoadReportExternally, which first creates the
- * Skyline tool client. Sending to Skyline and creating methods act only once
+ * report manager that redraws the charts. The constructor first builds the chart wrappers and a
+ * ReportManagement object, which receives the parameters, titles, charts and the tool-enable flag.
+ * It then sets each control's DataContext to one parameter object, so the XAML bindings read
+ * Value, IsEnabled, IsVisible and Items from it. Event handlers turn key presses, checkbox
+ * toggles and combo selections into calls to UpdateUserMetricsCharts or UpdateAssayCharts. A
+ * report is loaded from the file picker, the reload button, or LoadReportExternally, which first
+ * creates the Skyline tool client. Sending to Skyline and creating methods act only once
  * ReportManagement.IsOptimized is true, and all of this state is held in static fields shared by
  * every MainWindow instance.
  */
@@ -44,8 +44,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// </summary>
         static private UIParameter<string> window_title = new UIParameter<string>();
         /// <summary>
-        /// These three are null until the constructor creates them, so nothing may call into them
-        /// before construction finishes.
+        /// These three are null until the constructor creates them, right after
+        /// InitializeComponent, so no handler may call into them before that.
         /// </summary>
         static private ChartsUserMetrics chart_user_metrics;
         static private ChartInstTime chart_inst_time;
@@ -65,6 +65,38 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             // Must run first, because the named controls used below are null until the XAML has
             // been loaded.
             InitializeComponent();
+
+            // The chart wrappers and ReportManagement come next, before any control gets its
+            // DataContext: a combo selects its saved value, and a checkbox saved as ticked is
+            // checked, as soon as it is bound, and their handlers call report_management.
+
+            // Runs before the chart wrappers and ReportManagement are created.
+            refinement_params.UpdateVariableParams();
+
+            // ChartsUserMetrics takes its seven histogram controls by position, so this order must
+            // match its constructor: absolute area, signal to background, relative area,
+            // correlation, LC peak width, retention time, then transition count.
+            chart_user_metrics = new ChartsUserMetrics(
+                abs_area_hist_chart, 
+                signal_to_noise_hist_chart, 
+                rel_area_hist_chart,
+                corr_hist_chart,
+                lc_peak_width_hist_chart,
+                retention_time_hist_chart,
+                num_transitions_hist_chart);
+            chart_inst_time = new ChartInstTime(inst_time_series_chart);
+            // ReportManagement gets the window, the parameters, the panel-enable flag, both chart
+            // wrappers, the titles, the load-balance checkbox and the progress bar.
+            report_management = new ReportManagement(
+                this,
+                refinement_params, 
+                tools_enabled, 
+                chart_user_metrics, 
+                chart_inst_time, 
+                chart_titles,
+                is_load_balanced_checkbox,
+                progress_display);
+
             main_window.DataContext = window_title;
             skyline_file_grid.DataContext = is_file_loader_visible;
             reload_button.DataContext = is_file_loader_visible;
@@ -129,39 +161,11 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             tool_dock_panel.DataContext = tools_enabled;
             tools_enabled.Value = true;
 
-            // Runs before the chart wrappers and ReportManagement are created.
-            refinement_params.UpdateVariableParams();
-
-            // ChartsUserMetrics takes its seven histogram controls by position, so this order must
-            // match its constructor: absolute area, signal to background, relative area,
-            // correlation, LC peak width, retention time, then transition count.
-            chart_user_metrics = new ChartsUserMetrics(
-                abs_area_hist_chart, 
-                signal_to_noise_hist_chart, 
-                rel_area_hist_chart,
-                corr_hist_chart,
-                lc_peak_width_hist_chart,
-                retention_time_hist_chart,
-                num_transitions_hist_chart);
-            chart_inst_time = new ChartInstTime(inst_time_series_chart);
-            // ReportManagement gets the window, the parameters, the panel-enable flag, both chart
-            // wrappers, the titles, the load-balance checkbox and the progress bar.
-            report_management = new ReportManagement(
-                this,
-                refinement_params, 
-                tools_enabled, 
-                chart_user_metrics, 
-                chart_inst_time, 
-                chart_titles,
-                is_load_balanced_checkbox,
-                progress_display);
-
             send_to_skyline_button.DataContext = skyline_process_tracker;
             skyline_connection_text_block.DataContext = skyline_process_tracker;
 
-            // Both calls come last because they use refinement_params and report_management, and
-            // CheckForInstalledInstrument calls into report_management, which would be null if
-            // they ran earlier.
+            // Both calls come last, once every control is bound; CheckForInstalledInstrument asks
+            // report_management whether the method software is installed.
             SetAnalyzerUIVisibility();
             CheckForInstalledInstrument();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Brimerel.QUASANIX.PRMBuilder.AssayRefinement;
 using Brimerel.QUASANIX.PRMBuilder.AssayRefinement.Properties;
 using Xunit;
@@ -36,6 +37,25 @@ public class AssayRefinementTests
         Assert.Throws<FormatException>(() => refinement_params.ScanRange.Value = "1200-300");
         Assert.Throws<FormatException>(() => refinement_params.ScanRange.Value = "wide");
         Assert.Equal(300, refinement_params.ScanRange.Extent.Min);
+
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            var decimal_comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            decimal_comma.NumberFormat.NumberDecimalSeparator = ",";
+            decimal_comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = decimal_comma;
+            refinement_params.ScanRange.Value = string.Format("{0:F1}-{1:F1}", 300.5, 1200.0);
+            Assert.Equal((300.5, 1200.0), (refinement_params.ScanRange.Extent.Min, refinement_params.ScanRange.Extent.Max));
+            refinement_params.RangeRetentionTimeMin.Value = string.Format("0.0-{0:F1}", 18.5);
+            Assert.Equal((0.0, 18.5), (refinement_params.RangeRetentionTimeMin.Extent.Min, refinement_params.RangeRetentionTimeMin.Extent.Max));
+            refinement_params.ScanRange.Value = "5-60";
+            Assert.Equal(60, refinement_params.ScanRange.Extent.Max);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -91,13 +91,24 @@ namespace Brimerel.QUASANIX.PRMBuilder.Common
         {
             int split = (text != null && text.Length > 1) ? text.IndexOf('-', 1) : -1;
             if (split > 0 &&
-                double.TryParse(text.Substring(0, split), NumberStyles.Float, CultureInfo.InvariantCulture, out double min) &&
-                double.TryParse(text.Substring(split + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out double max) &&
+                TryParseNumber(text.Substring(0, split), out double min) &&
+                TryParseNumber(text.Substring(split + 1), out double max) &&
                 min <= max)
             {
                 return new Extent(min, max);
             }
             throw new FormatException($"'{text}' is not a range such as 5-60.");
+        }
+
+        /// <summary>
+        /// Reads a bound in the current culture, the one the report load writes its ranges in; a
+        /// bound written with a decimal point, such as the load's "0.0" retention-time start, is
+        /// read in the invariant culture when the current one does not take it.
+        /// </summary>
+        private static bool TryParseNumber(string text, out double value)
+        {
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value) ||
+                double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
     }
 }
