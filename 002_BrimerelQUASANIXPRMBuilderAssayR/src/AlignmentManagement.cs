@@ -34,7 +34,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
             foreach (string line in lines)
             {
-                if (line.ElementAt(0) == '-')
+                if (line.StartsWith('-'))
                 {
                     // A line like '-x 5 // note' becomes '-x 5': text from the first // on is
                     // dropped and trailing spaces are trimmed, while a line without // is kept

@@ -71,10 +71,15 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// </summary>
         public void KillProcess()
         {
-            foreach (Process process in _process_queue)
+            // The export thread dequeues under the same lock, so the queue is not changed while
+            // it is enumerated.
+            lock (_process_queue)
             {
-                // The HasExited check avoids calling Kill on a finished process, which throws.
-                if (!process.HasExited) { process.Kill(); }
+                foreach (Process process in _process_queue)
+                {
+                    // The HasExited check avoids calling Kill on a finished process, which throws.
+                    if (!process.HasExited) { process.Kill(); }
+                }
             }
         }
 
@@ -747,7 +752,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     }
                     // Editor and template are created anew for each list, so records and
                     // attributes from one list never carry into the next file.
-                    IMethodXML xmlMeth = GetMethodXML();
+                    IMethodXML xmlMeth = GetMethodXML() ?? throw new ApplicationException("Could not create the method editor, see log.txt");
 
                     XmlDocument resource_doc = GetTemplateMethodXML(refinement_params);
                     if (resource_doc == null)
@@ -1097,11 +1102,11 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
                     // The process is queued before the blocking wait so KillProcess can find it
                     // while the wait is in progress.
-                    _process_queue.Enqueue(skyline_process);
+                    lock (_process_queue) { _process_queue.Enqueue(skyline_process); }
 
                     skyline_process.WaitForExit();
                     // The count check guards Dequeue, which throws on an empty queue.
-                    if (_process_queue.Count > 0) _process_queue.Dequeue();
+                    lock (_process_queue) { if (_process_queue.Count > 0) _process_queue.Dequeue(); }
 
                     // The log is saved after the runner exits, so it holds the complete captured
                     // output.

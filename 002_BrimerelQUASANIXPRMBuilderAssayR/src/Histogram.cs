@@ -89,10 +89,10 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 throw new System.Exception("Histogram hasn't been initialized yet");
             }
 
-            // The index comes from truncation: 7.3 with the example above gives (int)3.65 = 3. The
-            // cast truncates toward zero, so a value just below MinValue, such as −0.5, also gives
-            // 0, while MaxValue itself gives NumSteps, which lies outside the bins.
-            int ind = (int)((value - MinValue) / StepSize);
+            // The index is rounded down: 7.3 with the example above gives floor(3.65) = 3. A value
+            // just below MinValue, such as −0.5, gives −1, and MaxValue itself gives NumSteps, both
+            // outside the bins.
+            int ind = (int)System.Math.Floor((value - MinValue) / StepSize);
             ind = Clamps ? System.Math.Max(0, System.Math.Min(NumSteps - 1, ind)) : ind; //clamp values to within bounds
             // Without clamping, an index outside the bins is ignored rather than counted.
             if (ind >= 0 && ind < NumSteps)

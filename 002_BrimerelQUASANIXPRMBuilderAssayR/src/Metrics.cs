@@ -350,16 +350,16 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
             // With IsAcceptAllPrecursors, a precursor short of MinGoodTransitions has rejected
             // transitions promoted in order of CorrToMedian, highest first. The loop runs ii from
-            // the good count up to and including the minimum: with a minimum of 3 and one good
-            // transition, ii takes 1, 2 and 3, so up to three rejected transitions are promoted,
-            // fewer if fewer were rejected.
+            // the good count up to the minimum: with a minimum of 3 and one good transition, ii
+            // takes 1 and 2, so up to two rejected transitions are promoted, fewer if fewer were
+            // rejected.
             if (refinement_params.IsAcceptAllPrecursors.Value && 
                 good_transition_count < refinement_params.MinGoodTransitions.Value)
             {
                 var sorted = missing_transitions.OrderByDescending(x => x.CorrToMedian).ToList();
                 int ii;
                 int jj;
-                for (ii = good_transition_count, jj = 0; ii <= refinement_params.MinGoodTransitions.Value && jj < sorted.Count; ii++, jj++)
+                for (ii = good_transition_count, jj = 0; ii < refinement_params.MinGoodTransitions.Value && jj < sorted.Count; ii++, jj++)
                 {
                     sorted[jj].IsGood = true;
                 }
@@ -528,11 +528,10 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             {
                 var included_peptides = new HashSet<string>();
                 int ii = 0;
-                // This loop counts positions, not distinct peptides, so two charge states of one
-                // peptide can fill two slots. Example with a limit of 2 and [A 2+, B 2+, A 3+, C
-                // 2+]: A 2+ and B 2+ fill the slots, A 3+ is kept as another charge of A, and C 2+
-                // is dropped.
-                for (; ii < prec_list.Count && ii < max_pep_per_prot; ++ii)  // choose top peptides
+                // This loop counts distinct peptides, so two charge states of one peptide fill one
+                // slot. Example with a limit of 2 and [A 2+, A 3+, B 2+, C 2+]: A 2+ and A 3+ fill
+                // the first slot, B 2+ the second, and C 2+ is dropped.
+                for (; ii < prec_list.Count && included_peptides.Count < max_pep_per_prot; ++ii)  // choose top peptides
                 {
                     filtered.Add(prec_list[ii]);
                     included_peptides.Add(prec_list[ii].CompoundName);

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Text;
 using BrimerelFisher.CommonCore.Data;
@@ -38,7 +39,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         BIndex = b_index;
         YIndex = y_index;
         ModMassStr = mod_mass_str;
-        ModMass = Double.Parse(mod_mass_str);
+        ModMass = Double.Parse(mod_mass_str, CultureInfo.InvariantCulture);
         // The lookup needs an exact key match: "16.0" maps to Oxidation, while "15.995" gives
         // Unknown.
         if (ModMassToType.ContainsKey(ModMass))

@@ -69,11 +69,19 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 for (int j = 0; j < max_i; j++)
                 {
                     // The key is i's center rounded to the nearest 0.0001, so all partners found
-                    // for one i gather under a single key. HashSet keeps each index once even
-                    // though every pair is seen from both sides.
+                    // for one i gather under a single key. A group already holding i or j (centers
+                    // that round to another step, or a chain of near-equal centers) is moved under
+                    // that key, so each index stays in one group. HashSet keeps each index once
+                    // even though every pair is seen from both sides.
                     double prec_mz = Utilities.RoundToNearest(acqs[i].PrecMzExtent.Center, PREC_TOL);
                     if (i != j && Utilities.NearlyEqual(prec_mz, acqs[j].PrecMzExtent.Center, PREC_TOL))
                     {
+                        foreach (double key in non_unique_set.Keys.Where(x => x != prec_mz && non_unique_set[x].Overlaps(new[] { i, j })).ToList())
+                        {
+                            non_unique_set.TryAdd(prec_mz, new HashSet<int>());
+                            non_unique_set[prec_mz].UnionWith(non_unique_set[key]);
+                            non_unique_set.Remove(key);
+                        }
                         if (!non_unique_set.ContainsKey(prec_mz))
                         {
                             non_unique_set.Add(prec_mz, new HashSet<int>());

@@ -52,9 +52,9 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         {
             get
             {
-                // With no display, the operation is reported as not canceled; otherwise the
+                // With no worker, the operation is reported as not canceled; otherwise the
                 // worker's CancellationPending flag is read.
-                if (ProgressDisplay == null)
+                if (Worker == null)
                     return false;
                 return Worker.CancellationPending;
             }

@@ -444,18 +444,19 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 DocumentMode document_mode;
                 List<Transition> transitions = LoadTransitions(report_file_name, progress_reporter, out document_mode);
 
+                // A cancel during loading ends the load here, before the raw files are checked or
+                // looked up.
+                if (progress_reporter.IsCanceled)
+                {
+                    return new System.Collections.Generic.List<Precursor>();
+                }
+
                 // GET AND VALIDATE RAW FILES
                 var raw_files_from_report = Report.ReduceRawFiles(transitions);
 
                 if (raw_files_from_report.Count == 0)
                 {
                     throw new ApplicationException("The Skyline report should have raw file names in it");
-                }
-
-                // A cancel during loading ends the load here, before any raw file is looked up.
-                if (progress_reporter.IsCanceled)
-                {
-                    return new System.Collections.Generic.List<Precursor>();
                 }
 
                 // The report path and the document name are passed as candidate places to look for

@@ -147,7 +147,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
         public override int GetHashCode()
         {
-            return Precursors.GetHashCode();
+            // Equals compares the precursors one by one, so only their count is hashed.
+            return Precursors.Count.GetHashCode();
         }
     }
 
@@ -297,6 +298,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
         private void InitializeTransNameToIndex()
         {
+            // A precursor deserialized again drops the m/z keys of its earlier data.
+            TransNameToIndex.Clear();
             for (int i = 0; i < NumTransitions; ++i)
             {
                 // Indexer assignment means that a later transition with the same rounded m/z
@@ -446,12 +449,9 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
         public override int GetHashCode()
         {
-            return Correlations.GetHashCode()
-                   ^ Areas.GetHashCode()
-                   ^ TransitionsMZ.GetHashCode()
-                   ^ NumTransitions.GetHashCode()
+            // Only the members Equals compares exactly are hashed, so equal precursors hash alike.
+            return NumTransitions.GetHashCode()
                    ^ NumNeighbors.GetHashCode()
-                   ^ IsolationWidth.GetHashCode()
                     ^ Name.GetHashCode();
         }
     }

@@ -318,7 +318,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         {
             // The opened file is only used here to turn retention times into scan numbers for each
             // precursor.
-            IRawDataPlus rf = Utilities.OpenRawFile(raw_file);
+            using IRawDataPlus rf = Utilities.OpenRawFile(raw_file);
             var pains = new List<Tuple<Precursor, PrecExtractInfo>>();
             foreach (var prec in precs)
             {
@@ -720,7 +720,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     //       call for reading information. We will open the file once
                     //       here, and then pass it to context requiring the file so
                     //       we avoid multiple file IO.
-                    IRawDataPlus rf = Utilities.OpenRawFile(raw_file_path);
+                    using IRawDataPlus rf = Utilities.OpenRawFile(raw_file_path);
                     // Collects every score set used in this pass, whether loaded or computed, for
                     // rewriting the cache.
                     var tdia_precs = new List<TDIAPrecursor>();
@@ -926,8 +926,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
                     var saw_left = false;
                     // saw_left and saw_right record that some window on that side failed the test.
-                    // Once both are set, a further failed check exits the transition loop for the
-                    // current window.
+                    // Once both are set, a further failed window ends the loop over windows, so the
+                    // windows further out are not checked.
                     var saw_right = false;
 
                     // For each offset on either side (excluding the center), check to see if
@@ -965,11 +965,11 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                             {
                                 // Decide if this transition is "Good"
                                 var transBackground = Math.Max(1f, tdia_prec.Areas[tdia_trans_idx, CENTER_BIN_IDX]);
-                                // Signal to background is the area at column neighbor_idx over the
-                                // area in center column 3, with the center floored at 1 to avoid
-                                // dividing by zero; a center of 200 and a neighbor of 50 give
-                                // 0.25.
-                                var transSB = tdia_prec.Areas[tdia_trans_idx, neighbor_idx] / transBackground;
+                                // Signal to background is the area at the window's column
+                                // actual_win_pos over the area in center column 3, with the center
+                                // floored at 1 to avoid dividing by zero; a center of 200 and a
+                                // neighbor of 50 give 0.25.
+                                var transSB = tdia_prec.Areas[tdia_trans_idx, actual_win_pos] / transBackground;
                                 // A ratio below MinSignalToBackground means the transition shows
                                 // little signal in that window, so it counts as good.
                                 if (transSB < refinement_params.MinSignalToBackground.Value)
@@ -979,7 +979,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                 else
                                 {
                                     // decide if the positions are "Good" enough to ignore the transition as detrimental
-                                    var transCorr = tdia_prec.Correlations[tdia_trans_idx, neighbor_idx];
+                                    var transCorr = tdia_prec.Correlations[tdia_trans_idx, actual_win_pos];
                                     // A strong signal still counts as good on the right side if it
                                     // follows the median trace closely enough; on the left, a
                                     // strong signal always leaves the transition out.
@@ -989,34 +989,33 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                     }
                                 }
                             }
-                            // Decide if our goodTransSet has sufficient size
-                            if (goodTransSet.Count < refinement_params.MinGoodTransitions.Value)
+                        }
+                        // Decide if our goodTransSet has sufficient size
+                        if (goodTransSet.Count < refinement_params.MinGoodTransitions.Value)
+                        {
+                            // on or both sides are bad 
+                            if (saw_left && saw_right)
+                                break;
+                            // Check right
+                            if (actual_win_pos > 3)
                             {
-                                // on or both sides are bad 
-                                if (saw_left && saw_right)
-                                    break;
-                                // Check right
-                                if (actual_win_pos > 3)
-                                {
-                                    // The size check sits inside the transition loop, so it runs
-                                    // after each transition; until enough good transitions
-                                    // accumulate, each check marks the window's side as failing.
-                                    saw_right = true;
-                                }
-                                // Check left
-                                else
-                                {
-                                    saw_left = true;
-                                }
+                                // The size check runs once every transition of the window has
+                                // been judged, so a window fails only if it has too few good ones.
+                                saw_right = true;
                             }
+                            // Check left
                             else
                             {
-                                // We are still in the good zone
-                                if (actual_win_pos > 3)
-                                    right_dist = Math.Max(right_dist, actual_win_pos);
-                                else
-                                    left_dist = Math.Min(left_dist, actual_win_pos);
+                                saw_left = true;
                             }
+                        }
+                        else
+                        {
+                            // We are still in the good zone
+                            if (actual_win_pos > 3)
+                                right_dist = Math.Max(right_dist, actual_win_pos);
+                            else
+                                left_dist = Math.Min(left_dist, actual_win_pos);
                         }
                     }
 

@@ -191,25 +191,17 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
         public override int GetHashCode()
         {
+            // Only the members Equals compares exactly are hashed: the tolerant floating values,
+            // Protein and the raw trace contents stay out, so equal transitions hash alike.
             return FileName.GetHashCode()
                    ^ CompoundName.GetHashCode()
-                   ^ PrecursorMz.GetHashCode()
                    ^ PrecursorZ.GetHashCode()
-                   ^ Protein.GetHashCode()
-                   ^ ProductMz.GetHashCode()
                    ^ FragmentIon.GetHashCode()
                    ^ ProductZ.GetHashCode()
-                   ^ RetentionTimeMin.GetHashCode()
-                   ^ Area.GetHashCode()
-                   ^ Height.GetHashCode()
-                   ^ Background.GetHashCode()
-                   ^ ShapeCorr.GetHashCode()
-                   ^ RawTimesMin.GetHashCode()
-                   ^ RawIntensities.GetHashCode()
-                   ^ FWHMSec.GetHashCode()
+                   ^ RawTimesMin.Length.GetHashCode()
+                   ^ RawIntensities.Length.GetHashCode()
                    ^ HasTMT.GetHashCode()
-                   ^ TMTModType.GetHashCode()
-                   ^ FAIMSCV.GetHashCode();
+                   ^ TMTModType.GetHashCode();
         }
     }
 

@@ -51,6 +51,7 @@ public class AssayRefinementTests
             Assert.Equal((0.0, 18.5), (refinement_params.RangeRetentionTimeMin.Extent.Min, refinement_params.RangeRetentionTimeMin.Extent.Max));
             refinement_params.ScanRange.Value = "5-60";
             Assert.Equal(60, refinement_params.ScanRange.Extent.Max);
+            Assert.True(ModificationUtils.GetModsFromSequence("PEPTIDEK[+229.2]")[0].IsTMT6);
         }
         finally
         {

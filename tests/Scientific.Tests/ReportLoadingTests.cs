@@ -76,6 +76,10 @@ public class ReportLoadingTests
         var transitions = Report.LoadTransitions(report, reporter, out DocumentMode mode);
         Assert.Equal(6, transitions.Count);
         Assert.Equal(DocumentMode.Protein, mode);
+        var twins = Report.LoadTransitions(WriteReport("twins.csv", new[] { Header,
+            Row("PEPTIDEK", "P1", 450.25, 10, 1000, 1), Row("PEPTIDEK", "P9", 450.25, 10, 1000, 1) }), reporter, out _);
+        Assert.Equal(twins[0], twins[1]);
+        Assert.Equal(twins[0].GetHashCode(), twins[1].GetHashCode());
 
         var raw_files = FindRawFiles.GetRawFileLocationsWithPossibleDialog(Report.ReduceRawFiles(transitions),
             new List<string> { report, refinement_params.SkylineDocName });
@@ -85,6 +89,17 @@ public class ReportLoadingTests
         var info = new AlignmentInfo(refinement_params.RawFiles.Files,
             AlignmentManagement.LoadRTAlignParametersFromFile(refinement_params), reporter);
         Assert.Equal(30, info.EndTimeMin);
+        string constants = ResourceConstants.RTAlignConstantsFile;
+        try
+        {
+            ResourceConstants.RTAlignConstantsFile = Path.Combine(Folder, "spaced_constants.txt");
+            File.WriteAllLines(ResourceConstants.RTAlignConstantsFile, File.ReadAllLines(constants).SelectMany(x => new[] { x, "" }));
+            Assert.Equal(0.5f, AlignmentManagement.LoadRTAlignParametersFromFile(refinement_params).Tolerance);
+        }
+        finally
+        {
+            ResourceConstants.RTAlignConstantsFile = constants;
+        }
         Assert.True(info.IsDIASmallWindowOnly);
         Assert.False(info.HasAlignmentScans || info.HasMS3Scans || info.IsGPF);
         Assert.True(TargetedDIA.AreAllFilesTDIA(info));
@@ -115,6 +130,12 @@ public class ReportLoadingTests
         var series = new ChartDataSeries();
         series.SetData(assays[0], refinement_params);
         Assert.True(series.InstrumentTimeMSec.GetLength(0) > 0);
+        var pair = assays.SelectMany(x => x).ToList();
+        pair[0].PrecMzExtent = new Brimerel.QUASANIX.Common.SignalProcessing.Extent(500.00004, 500.00004);
+        pair[1].PrecMzExtent = new Brimerel.QUASANIX.Common.SignalProcessing.Extent(500.00006, 500.00006);
+        var uniqueness = NonUniqueAcquisitions.FindNonUnique(pair);
+        Assert.Empty(uniqueness.UniqueAcquisitions);
+        Assert.Equal(2, Assert.Single(uniqueness.NonUniqueAcquisitions).Count);
 
         string priority = Path.Combine(Folder, "priority.csv");
         File.WriteAllText(priority, "P2\n");
@@ -141,6 +162,9 @@ public class ReportLoadingTests
         string report = WriteReport("short.csv", lines);
         var error = Assert.Throws<ApplicationException>(() => Report.LoadTransitions(report, new SilentProgress(), out _));
         Assert.Contains("Expected 22 Header Columns, Got 21", error.Message);
+        var worker = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+        worker.CancelAsync();
+        Assert.Empty(Report.LoadTransitions(WriteReport("canceled.csv", ReportLines()), new ProgressReporter { Worker = worker }, out _));
 
         var missing = FindRawFiles.GetRawFileLocationsWithPossibleDialog(new List<string> { "absent.raw" },
             new List<string> { report }, new NoChoice());
@@ -182,6 +206,23 @@ public class ReportLoadingTests
         var cached = new TDIAFile(TargetedDIA.GetSerializedTDIAName(raw_file));
         Assert.Equal(2, cached.Precursors.Count);
         Assert.All(with_info, p => Assert.Equal(p.TDIAPrecursor, cached.NameToPrecursor[TargetedDIA.GetTDIAPrecursorName(p)]));
+
+        // Windows 1, 5 and 6 now hold the whole uncorrelated signal: the extent takes windows 2
+        // and 4, and stops at window 6, once both sides have a window with too few good transitions.
+        var extent_params = OpenParams();
+        extent_params.MinSignalToBackground.Value = 0.6;
+        extent_params.MinTimeCorrelation.Value = 0.5;
+        extent_params.MinGoodTransitions.Value = 3;
+        foreach (var tdia in with_info.Select(x => x.TDIAPrecursor))
+            for (int row = 0; row < tdia.NumTransitions; ++row)
+                foreach (int column in new[] { 1, 5, 6 })
+                    (tdia.Areas[row, column], tdia.Correlations[row, column]) = (tdia.Areas[row, 3], 0);
+        TargetedDIA.SetPrecursorIsolationExtents(with_info, extent_params);
+        foreach (var precursor in with_info)
+        {
+            double width = TargetedDIA.ValidateMZBinSize(precursor.TDIAPrecursor.IsolationWidth);
+            Assert.Equal((-1.5 * width, 1.5 * width), (precursor.IsolationWidthExtent.Min, precursor.IsolationWidthExtent.Max));
+        }
 
         File.WriteAllLines(raw_file, TargetedDIAScans(4, 4, 4, 5, 4, 4, 4));
         info = new AlignmentInfo(refinement_params.RawFiles.Files, new RetentionTimeAlignment.ControlParams(), reporter);
