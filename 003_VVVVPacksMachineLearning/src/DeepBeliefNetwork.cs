@@ -242,6 +242,9 @@ namespace VVVV.Packs.MachineLearning
 					if (FInput.IsAnyEmpty(FLabels)) return;
 
 
+			// Success is a bang: it is true only in the frame whose training completes.
+			if (FSuccess.SliceCount > 0) FSuccess[0] = false;
+
 			if (FTrainUnsupervised[0])
 			{
 				
@@ -299,6 +302,7 @@ namespace VVVV.Packs.MachineLearning
 			}
 
 			FModel[0] = net.DeepNet;
+			FSuccess[0] = true;
 
 			}
 
@@ -322,10 +326,9 @@ namespace VVVV.Packs.MachineLearning
 
 		protected virtual bool labelCountMismatch()
 		{
-			// Counts match when the input count is a whole multiple of the label count, e.g. 6
-			// inputs with 3 labels. With zero labels the modulo throws, but Evaluate returns
-			// before this when labels are empty.
-			if (FInput.SliceCount % FLabels.SliceCount != 0)
+			// Counts match only when every input has its own label, because supervised learning
+			// pairs them by index; 6 inputs with 3 labels do not match.
+			if (FInput.SliceCount != FLabels.SliceCount)
 			{
 				FMismatch[0] = true;
 				return true; 
