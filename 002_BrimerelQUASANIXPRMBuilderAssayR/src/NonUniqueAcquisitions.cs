@@ -76,18 +76,17 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     double prec_mz = Utilities.RoundToNearest(acqs[i].PrecMzExtent.Center, PREC_TOL);
                     if (i != j && Utilities.NearlyEqual(prec_mz, acqs[j].PrecMzExtent.Center, PREC_TOL))
                     {
-                        foreach (double key in non_unique_set.Keys.Where(x => x != prec_mz && non_unique_set[x].Overlaps(new[] { i, j })).ToList())
-                        {
-                            non_unique_set.TryAdd(prec_mz, new HashSet<int>());
-                            non_unique_set[prec_mz].UnionWith(non_unique_set[key]);
-                            non_unique_set.Remove(key);
-                        }
                         if (!non_unique_set.ContainsKey(prec_mz))
                         {
                             non_unique_set.Add(prec_mz, new HashSet<int>());
                         }
                         non_unique_set[prec_mz].Add(i);
                         non_unique_set[prec_mz].Add(j);
+                        foreach (double key in non_unique_set.Keys.Where(x => x != prec_mz && non_unique_set[x].Overlaps(new[] { i, j })).ToList())
+                        {
+                            non_unique_set[prec_mz].UnionWith(non_unique_set[key]);
+                            non_unique_set.Remove(key);
+                        }
                         found_unique = false;
                     }
                 }
