@@ -16,49 +16,49 @@ namespace Brimerel.QUASANIX.Common.CalibrationConfig
             // while 104.5 or a value with rounding error gives NONE. ID 200 maps to bit 0x1, and
             // IDs 100 plus k, for k from 0 to 20, map to 1 shifted left by k+1: 100 gives 0x2 and
             // 120 gives 0x200000.
-            if (groupID == 200)
+            if (groupID == CalibrationGroups.GRP_TQ_ALL)
                 return CalibrationProcedures.GRP_TQ_ALL;
-            else if (groupID == 100)
+            else if (groupID == CalibrationGroups.GRP_SRC_MP_FREQ)
                 return CalibrationProcedures.GRP_SRC_MP_FREQ;
-            else if (groupID == 101)
+            else if (groupID == CalibrationGroups.GRP_SRC_OFFSETS)
                 return CalibrationProcedures.GRP_SRC_OFFSETS;
-            else if (groupID == 102)
+            else if (groupID == CalibrationGroups.GRP_QUAD_MP_FREQ)
                 return CalibrationProcedures.GRP_QUAD_MP_FREQ;
-            else if (groupID == 103)
+            else if (groupID == CalibrationGroups.GRP_QUAD_OFFSETS)
                 return CalibrationProcedures.GRP_QUAD_OFFSETS;
-            else if (groupID == 104)
+            else if (groupID == CalibrationGroups.GRP_QUAD_MASS)
                 return CalibrationProcedures.GRP_QUAD_MASS;
-            else if (groupID == 105)
+            else if (groupID == CalibrationGroups.GRP_QUAD_RES)
                 return CalibrationProcedures.GRP_QUAD_RES;
-            else if (groupID == 106)
+            else if (groupID == CalibrationGroups.GRP_QUAD_MASS_AND_RES)
                 return CalibrationProcedures.GRP_QUAD_MASS_AND_RES;
-            else if (groupID == 107)
+            else if (groupID == CalibrationGroups.GRP_OT_MP_FREQ)
                 return CalibrationProcedures.GRP_OT_MP_FREQ;
-            else if (groupID == 108)
+            else if (groupID == CalibrationGroups.GRP_OT_CT_TRANSFER)
                 return CalibrationProcedures.GRP_OT_CT_TRANSFER;
-            else if (groupID == 109)
+            else if (groupID == CalibrationGroups.GRP_OT_TRANSFER)
                 return CalibrationProcedures.GRP_OT_TRANSFER;
-            else if (groupID == 110)
+            else if (groupID == CalibrationGroups.GRP_OT_MASS)
                 return CalibrationProcedures.GRP_OT_MASS;
-            else if (groupID == 111)
+            else if (groupID == CalibrationGroups.GRP_OT_HCD_ACTIVATION)
                 return CalibrationProcedures.GRP_OT_HCD_ACTIVATION;
-            else if (groupID == 112)
+            else if (groupID == CalibrationGroups.GRP_IT_MP_FREQ)
                 return CalibrationProcedures.GRP_IT_MP_FREQ;
-            else if (groupID == 113)
+            else if (groupID == CalibrationGroups.GRP_IT_HP_TRANSFER)
                 return CalibrationProcedures.GRP_IT_HP_TRANSFER;
-            else if (groupID == 114)
+            else if (groupID == CalibrationGroups.GRP_IT_LP_TRANSFER)
                 return CalibrationProcedures.GRP_IT_LP_TRANSFER;
-            else if (groupID == 115)
+            else if (groupID == CalibrationGroups.GRP_IT_ION_ACTIVATION)
                 return CalibrationProcedures.GRP_IT_ION_ACTIVATION;
-            else if (groupID == 116)
+            else if (groupID == CalibrationGroups.GRP_IT_ION_ISOLATION)
                 return CalibrationProcedures.GRP_IT_ION_ISOLATION;
-            else if (groupID == 117)
+            else if (groupID == CalibrationGroups.GRP_IT_MASS)
                 return CalibrationProcedures.GRP_IT_MASS;
-            else if (groupID == 118)
+            else if (groupID == CalibrationGroups.GRP_IT_RES)
                 return CalibrationProcedures.GRP_IT_RES;
-            else if (groupID == 119)
+            else if (groupID == CalibrationGroups.GRP_IT_MASS_AND_RES)
                 return CalibrationProcedures.GRP_IT_MASS_AND_RES;
-            else if (groupID == 120)
+            else if (groupID == CalibrationGroups.GRP_IT_EMULT_GAIN)
                 return CalibrationProcedures.GRP_IT_EMULT_GAIN;
             else
                 return CalibrationProcedures.NONE;

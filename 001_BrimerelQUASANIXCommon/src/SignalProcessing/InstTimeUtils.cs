@@ -146,7 +146,7 @@ namespace Brimerel.QUASANIX.Common.SignalProcessing
         {
             if (analyzer == AnalyzerType.TSQ)
             {
-                return ((AcquisitionType[])Enum.GetValues(typeof(AcquisitionType))).Distinct().ToArray();
+                return Enum.GetValues<AcquisitionType>().Distinct().ToArray();
             }
             return new[] { AcquisitionType.MS2 };
         }
