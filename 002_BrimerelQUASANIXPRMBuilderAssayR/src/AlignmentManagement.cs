@@ -127,7 +127,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     InputFile = mzml_file,
                     OutputFile = rtbin_file,
                     MassAnalyzer = (int)refinement_params.GetAnalyzerType(),
-                    FirstMass = 200, LastMass = 1000, IsolationWidth = 50,
+                    FirstMass = ResourceConstants.AlignmentFirstMass, LastMass = ResourceConstants.AlignmentLastMass, IsolationWidth = ResourceConstants.AlignmentIsolationWidth,
                     PeriodSec = control_param.DeltaTimeSec,
                     HaarLevel = control_param.HaarLevel,
                     ProgressReporter = progress_reporter
@@ -204,13 +204,13 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             
             // Masses must equal 200 and 1000 within 1E-12, while the isolation width check below
             // gets a much looser tolerance of 10 around 50.
-            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.FirstMass, 200, 1E-12)))
+            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.FirstMass, ResourceConstants.AlignmentFirstMass, 1E-12)))
                 return false;
 
-            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.LastMass, 1000, 1E-12)))
+            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.LastMass, ResourceConstants.AlignmentLastMass, 1E-12)))
                 return false;
 
-            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.IsolationWidth, 50, 10)))
+            if (!wide_isolation_scans.All(x => Brimerel.QUASANIX.Common.SignalProcessing.Utilities.NearlyEqual(x.ScanDef.IsolationWidth, ResourceConstants.AlignmentIsolationWidth, 10)))
                 return false;
 
             return true;

@@ -112,8 +112,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 }
                 peak_width = median_peak_width + (stdev * 3.0);
             }
-            HistMaxima result = new HistMaxima(max_signal_to_background, peak_width, max_retention_time, num_transitions);
-            return result;
+            return new HistMaxima(max_signal_to_background, peak_width, max_retention_time, num_transitions);
         }
 
         /// <summary>

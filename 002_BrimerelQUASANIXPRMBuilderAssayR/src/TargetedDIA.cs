@@ -918,11 +918,11 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     var tdia_prec = prec.TDIAPrecursor;
 
                     // Set up variables, defaults
-                    var left_dist = 3;
+                    var left_dist = CENTER_BIN_IDX;
                     // Both sides start at the center position 3, which means no widening; they
                     // move outward only when a window on that side passes the good-transition
                     // test.
-                    var right_dist = 3;
+                    var right_dist = CENTER_BIN_IDX;
 
                     var saw_left = false;
                     // saw_left and saw_right record that some window on that side failed the test.
@@ -983,7 +983,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                     // A strong signal still counts as good on the right side if it
                                     // follows the median trace closely enough; on the left, a
                                     // strong signal always leaves the transition out.
-                                    if (actual_win_pos > 3 && transCorr > refinement_params.MinTimeCorrelation.Value)
+                                    if (actual_win_pos > CENTER_BIN_IDX && transCorr > refinement_params.MinTimeCorrelation.Value)
                                     {
                                         goodTransSet.Add(tdia_trans_idx);
                                     }
@@ -997,7 +997,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                             if (saw_left && saw_right)
                                 break;
                             // Check right
-                            if (actual_win_pos > 3)
+                            if (actual_win_pos > CENTER_BIN_IDX)
                             {
                                 // The size check runs once every transition of the window has
                                 // been judged, so a window fails only if it has too few good ones.
@@ -1012,7 +1012,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                         else
                         {
                             // We are still in the good zone
-                            if (actual_win_pos > 3)
+                            if (actual_win_pos > CENTER_BIN_IDX)
                                 right_dist = Math.Max(right_dist, actual_win_pos);
                             else
                                 left_dist = Math.Min(left_dist, actual_win_pos);
