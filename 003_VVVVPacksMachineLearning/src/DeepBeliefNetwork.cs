@@ -226,8 +226,6 @@ namespace VVVV.Packs.MachineLearning
 		{
 			FModel.SliceCount = 0;
 
-			FError.SliceCount = 0;
-
 			FSuccess.SliceCount = 0;
 			FError.SliceCount   = 0;
 			FFinalError.SliceCount = 0;

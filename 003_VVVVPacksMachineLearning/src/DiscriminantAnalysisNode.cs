@@ -85,7 +85,7 @@ namespace VVVV.Packs.MachineLearning
 
 				// Class labels are resized to one per input row, so a shorter class spread is
 				// repeated across the rows.
-				var resizedClass = (FInputClass.ResizeAndMakeMultiLabels(FInput.SliceCount));
+				var resizedClass = FInputClass.ResizeAndMakeMultiLabels(FInput.SliceCount);
 				
 				
 				// Each kernel gets its own analysis over the same data. All outputs are appended,
