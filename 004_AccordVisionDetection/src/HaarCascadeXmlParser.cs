@@ -38,7 +38,7 @@ namespace Accord.Vision.Detection
             // "\n24 24\n" parses as 24 and 24.
             string[] elements = cascade["size"].InnerText.Replace("\n", String.Empty).Trim().Split(' ');
             width = int.Parse(elements[0]);
-            height = int.Parse(elements[1]); ;
+            height = int.Parse(elements[1]);
 
             XmlElement stages = cascade["stages"];
             // If there are no stages, the list stays null and is passed to the classifier as null.
@@ -107,27 +107,25 @@ namespace Accord.Vision.Detection
 		}
 
 
-        private HaarFeatureBase grabFeatureContents(XmlElement featurex, double threshold, double left, double right)
+        private HaarFeatureBase grabFeatureContents(XmlElement featureElement, double threshold, double left, double right)
         {
             List<int[]> list = new List<int[]>();
             // Each rect is parsed as "x y width height weight"; the weight is parsed as a float
             // and truncated to int.
-            XmlNodeList rects = featurex["rects"].ChildNodes;
+            XmlNodeList rects = featureElement["rects"].ChildNodes;
 
             foreach (XmlElement rectangle in rects)
             {
                 // Rectangle element
                 string text = rectangle.InnerText.Trim();
-                string[] elements2 = text.Split(' ');
-                int[] recElements;
-
-                recElements = new int[5];
-                recElements[0] = int.Parse(elements2[0]);
-                recElements[1] = int.Parse(elements2[1]);
-                recElements[2] = int.Parse(elements2[2]);
-                recElements[3] = int.Parse(elements2[3]);
+                string[] elements = text.Split(' ');
+                int[] recElements = new int[5];
+                recElements[0] = int.Parse(elements[0]);
+                recElements[1] = int.Parse(elements[1]);
+                recElements[2] = int.Parse(elements[2]);
+                recElements[3] = int.Parse(elements[3]);
                 // A weight of -1.5 becomes -1, since the cast truncates toward zero.
-                recElements[4] = (int)float.Parse(elements2[4], System.Globalization.CultureInfo.InvariantCulture);
+                recElements[4] = (int)float.Parse(elements[4], System.Globalization.CultureInfo.InvariantCulture);
 
                 list.Add(recElements);
             }
@@ -143,7 +141,7 @@ namespace Accord.Vision.Detection
                 throw new NotSupportedException();
 
             // Only the exact value 1 marks a feature as tilted.
-            feature.Tilted = int.Parse(featurex["tilted"].InnerText) == 1;
+            feature.Tilted = int.Parse(featureElement["tilted"].InnerText) == 1;
 
             if (feature.Tilted)
                 hasTiltedFeatures = true;
