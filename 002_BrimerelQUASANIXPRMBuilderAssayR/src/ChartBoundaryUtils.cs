@@ -98,10 +98,10 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             double[] data = all_full_widths.ToArray();
 
             // A center of 20 gives 8 and 40 before clipping to the kept bins and the data.
-            double s1 = Math.Max(0, Math.Max(bucket_min, ave / WIDTH_MULTIPLIER_LOW));
-            double s2 = Math.Min(Matrix.Max(data), Math.Min(bucket_max, ave * 2.0));
+            double min = Math.Max(0, Math.Max(bucket_min, ave / WIDTH_MULTIPLIER_LOW));
+            double max = Math.Min(Matrix.Max(data), Math.Min(bucket_max, ave * WIDTH_MULTIPLIER_HIGH));
 
-            return new Bounds(s1, ave, s2);
+            return new Bounds(min, ave, max);
         }
     }
 }

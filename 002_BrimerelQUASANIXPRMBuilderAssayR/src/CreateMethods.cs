@@ -407,8 +407,8 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                         // Clamps the charge to the dictionary keys 2..4, so charge 1 uses the
                         // charge-2 line and charge 5 the charge-4 line; at m/z 500 and charge 2
                         // the value is 500 × 0.0339 + 2.3597 = 19.3097, written as 19.31.
-                        int tn = Math.Max(2, Math.Min(4, precursor.Z));
-                        writer.WriteLine("{0},{1:F2},{2:F2},{3:F4},{4:F4},{5:F2}", precursor.CompoundName, rt, rt_range, precursor.Mz, transition.ProductMz, this.TRIPLE_MZ_TO_V[tn].Invoke(precursor.Mz));
+                        int clamped_charge = Math.Max(2, Math.Min(4, precursor.Z));
+                        writer.WriteLine("{0},{1:F2},{2:F2},{3:F4},{4:F4},{5:F2}", precursor.CompoundName, rt, rt_range, precursor.Mz, transition.ProductMz, this.TRIPLE_MZ_TO_V[clamped_charge].Invoke(precursor.Mz));
                     }
                 }
             }

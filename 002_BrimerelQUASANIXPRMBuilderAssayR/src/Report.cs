@@ -106,11 +106,11 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 // Spaces are stripped, so "Peptide Modified Sequence" matches
                 // "PeptideModifiedSequence"; otherwise the comparison is exact and case-sensitive,
                 // and the error gives a 1-based column number.
-                string uh = header_items[h].Replace(" ", "");
-                if (uh != EXPECTED_FILE_HEADER[h])
+                string header_name = header_items[h].Replace(" ", "");
+                if (header_name != EXPECTED_FILE_HEADER[h])
                 {
                     throw new ApplicationException(string.Format("Header[{0}] = {1}, expected {2}",
-                        h + 1, uh, EXPECTED_FILE_HEADER[h]));
+                        h + 1, header_name, EXPECTED_FILE_HEADER[h]));
                 }
             }
         }
