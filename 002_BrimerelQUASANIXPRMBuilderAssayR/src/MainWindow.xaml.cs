@@ -396,7 +396,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         /// <param name="e"></param>
         private void skylinerunner_text_box_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            ((UIFileName)refinement_params.SkylineRunnerPath).OpenFileDialog();
+            refinement_params.SkylineRunnerPath.OpenFileDialog();
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             refinement_params.ProteinPriorityFile.OpenFileDialog();
             // The cast exposes Value; the assay charts are refreshed only when a file name was
             // chosen, and a null or empty value leaves them as they are.
-            if (!string.IsNullOrEmpty(((UIParameter<string>)refinement_params.ProteinPriorityFile).Value))
+            if (!string.IsNullOrEmpty(refinement_params.ProteinPriorityFile.Value))
             {
                 report_management.UpdateAssayCharts();
             }

@@ -237,7 +237,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     // The peak-width range, the current width and the apex width all come from the
                     // same bounds, so the current width starts at the centre of the range.
                     ChartBoundaryUtils.Bounds peak_width_bounds = ChartBoundaryUtils.GetPeakWidthBounds(AllPrecursors);
-                    _refinement_params.RangeLCPeakWidthSec.Value = string.Format("{0:F1}-{1:F1}", peak_width_bounds.Min, peak_width_bounds.Max); ;
+                    _refinement_params.RangeLCPeakWidthSec.Value = string.Format("{0:F1}-{1:F1}", peak_width_bounds.Min, peak_width_bounds.Max);
                     _refinement_params.LCPeakWidthSec.Value = peak_width_bounds.Center;
                     _refinement_params.ApexLCPeakWidthSec = peak_width_bounds.Center;
                 }
@@ -461,7 +461,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
         public void UpdateChartTitles()
         {
             // Titles update only once a split exists.
-            if (RefinedPrecursors.Count > 0 && RefinedPrecursors.Count > 0 && OptimizedAcquisitions.Count > 0 && OptimizedAcquisitions[0].Count > 0)
+            if (RefinedPrecursors.Count > 0 && OptimizedAcquisitions.Count > 0 && OptimizedAcquisitions[0].Count > 0)
             {
                 Metrics.CountGoodPrecursors(AllPrecursors, _refinement_params, _chart_titles);
 
