@@ -149,7 +149,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 {
                     // Background is floored at 1 so a tiny background cannot blow up the ratio;
                     // for example, height 500 over background 0.2 gives 500, not 2500.
-                    double background = Math.Max(1.0, transition.Background);
+                    double background = Math.Max(DEFAULT_BACKGROUND, transition.Background);
                     double signalToBackground = transition.Height / background;
                     TransitionMetric metric = new TransitionMetric(transition, 1.0, transition.Area, signalToBackground,
                                                                    1.0, transition.FWHMSec * FWHMToBaseWidth, transition.RetentionTimeMin);
@@ -188,7 +188,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 bool isAreaOk = rel_area > refinement_params.MinRelativeArea.Value;
                 // Here both area and background are floored at 1 and the ratio uses Area, whereas
                 // the stored signal-to-background further down uses Height.
-                bool isRatioOk = Math.Max(1.0, transition.Area) / Math.Max(1.0, transition.Background) >= refinement_params.MinSignalToBackground.Value;
+                bool isRatioOk = Math.Max(1.0, transition.Area) / Math.Max(DEFAULT_BACKGROUND, transition.Background) >= refinement_params.MinSignalToBackground.Value;
                 double peak_width_sec = transition.FWHMSec * FWHMToBaseWidth;
                 // The width test is inclusive at both ends of RangeLCPeakWidthSec.
                 bool is_good_width = peak_width_sec >= peak_width_extent.Min && peak_width_sec <= peak_width_extent.Max;
@@ -236,7 +236,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             {
                 double[] trace = mz_time_sub.GetRow(ii);
                 Transition transition = precursor.Transitions.ElementAt(ii);
-                double background = Math.Max(1.0, transition.Background);
+                double background = Math.Max(DEFAULT_BACKGROUND, transition.Background);
                 double signalToBackground = transition.Height / background;
                 double rel_area = trace.Max() / max_val;
                 TransitionMetric metric = new TransitionMetric(transition, transition.ShapeCorr, transition.Area, signalToBackground, 
@@ -357,9 +357,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 good_transition_count < refinement_params.MinGoodTransitions.Value)
             {
                 var sorted = missing_transitions.OrderByDescending(x => x.CorrToMedian).ToList();
-                int ii;
-                int jj;
-                for (ii = good_transition_count, jj = 0; ii < refinement_params.MinGoodTransitions.Value && jj < sorted.Count; ii++, jj++)
+                for (int ii = good_transition_count, jj = 0; ii < refinement_params.MinGoodTransitions.Value && jj < sorted.Count; ii++, jj++)
                 {
                     sorted[jj].IsGood = true;
                 }
