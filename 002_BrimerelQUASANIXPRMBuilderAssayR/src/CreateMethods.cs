@@ -110,13 +110,13 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 
         /// <summary>
         /// Returns true only for a non-empty list in which every acquisition's FAIMSCV is below
-        /// double.MaxValue, the value treated here as no CV; a list mixing acquisitions with and
+        /// Report.INVALID_FAIMS_CV, the value that stands for no CV; a list mixing acquisitions with and
         /// without a CV yields false, so no FAIMS column or attribute is written for it.
         /// </summary>
         public bool HasFAIMS(List<Acquisition> acquisitions)
         {
             if (acquisitions.Count == 0) return false;
-            else return acquisitions.All(x => x.FAIMSCV < double.MaxValue);
+            else return acquisitions.All(x => x.FAIMSCV < Report.INVALID_FAIMS_CV);
         }
 
         /// <summary>
@@ -810,7 +810,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                     current_list = current_list.OrderBy(x => x.AcquisitionWindowExtent.Center).ToList();
                
                         Extent extent = refinement_params.ScanRange.Extent;
-                        int counter1 = 0;
+                        int group_id = 0;
                         foreach (Acquisition acquisition in current_list)
                         {
                             // Get RT
@@ -835,7 +835,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                 {
                                     // Both MS3 records of an acquisition carry the same GroupID,
                                     // pairing the isolation record with its product list record.
-                                    writer.WriteElementString("GroupID", $"{counter1}");
+                                    writer.WriteElementString("GroupID", $"{group_id}");
                                 }
                                 writer.WriteElementString("MOverZ", $"{acquisition.IsolationCenter:F4}");
                                 writer.WriteElementString("Z", $"{System.Math.Abs(acquisition.Z)}");
@@ -857,7 +857,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                 if (is_ms3)
                                 {
                                     writer.WriteStartElement("MassListRecord");
-                                    writer.WriteElementString("GroupID", $"{counter1}");
+                                    writer.WriteElementString("GroupID", $"{group_id}");
                                     // Unlike the CSV field, the product list is written unquoted,
                                     // and this record has no times, name, polarity or scan range;
                                     // its charge is the median product charge.
@@ -870,9 +870,9 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                                     writer.WriteEndElement(); //row
                                 }
                             }
-                            // counter1 counts acquisitions, not records, so MS3 group IDs run 0,
+                            // group_id counts acquisitions, not records, so MS3 group IDs run 0,
                             // 1, 2 in window order.
-                            counter1++;
+                            group_id++;
                         }
 
                     // The template is opened again here, after MethodHasBackgroundNavigator opened
