@@ -85,10 +85,10 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
                 {
                     if (i == 0)
                     {
-                        pb.Append(protein.ToString());
+                        pb.Append(protein);
                     } else
                     {
-                        pb.Append(string.Format(";{0}", protein.ToString()));
+                        pb.Append(string.Format(";{0}", protein));
                     }
                     i++;
                 }

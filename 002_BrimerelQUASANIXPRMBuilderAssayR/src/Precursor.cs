@@ -55,7 +55,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             NumTimePoints = precursor.NumTimePoints;
 
             Transitions = trans_and_metrics.Select(x => x.Transition).ToList();
-            TransitionMetrics = trans_and_metrics.Select(x => x).ToList();
+            TransitionMetrics = trans_and_metrics.ToList();
             MedianTrace = precursor.MedianTrace;
             TDIAPrecursor = precursor.TDIAPrecursor;
         }

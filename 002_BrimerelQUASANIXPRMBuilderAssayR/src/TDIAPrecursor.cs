@@ -170,12 +170,9 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
             var fb_correlations = FBTDIA.FBTDIAPrecursor.CreateCorrelationsVectorBlock(builder, _correlations.Flatten());
             var fb_areas = FBTDIA.FBTDIAPrecursor.CreateAreasVectorBlock(builder, _areas.Flatten());
             var fb_transitions_mz = FBTDIA.FBTDIAPrecursor.CreateTransitionsMzVectorBlock(builder, _transitions_mz);
-            var fb_num_transitions = _num_transitions;
-            var fb_num_neighbors = _num_neighbors;
-            var fb_isolation_width = _isolation_width;
             var fb_name = builder.CreateString(_name);            
 
-            return FBTDIA.FBTDIAPrecursor.CreateFBTDIAPrecursor(builder, fb_correlations, fb_areas, fb_transitions_mz, fb_num_transitions, fb_num_neighbors, fb_isolation_width, fb_name);
+            return FBTDIA.FBTDIAPrecursor.CreateFBTDIAPrecursor(builder, fb_correlations, fb_areas, fb_transitions_mz, _num_transitions, _num_neighbors, _isolation_width, fb_name);
         }
 
         /// <summary>
