@@ -97,7 +97,7 @@ namespace Brimerel.QUASANIX.PRMBuilder.AssayRefinement
 				char heavyAA = reg_mod.Value.HeavyModAA;
 				// Only the last character is checked, so PEPTIDER becomes PEPTIDER[+10]. A name
 				// that already ends in a label ends in ']' and comes back unchanged.
-				if (!string.IsNullOrEmpty(compoundName) && compoundName.Length > 0 && compoundName.Last() == heavyAA)
+				if (!string.IsNullOrEmpty(compoundName) && compoundName.Last() == heavyAA)
 				{
 					return compoundName + reg_mod.Value.HeavyModStr;
 				}
